@@ -1,0 +1,53 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Windows.Controls;
+
+namespace Reliance.NET.UI
+{
+    public class JsonToTreeViewer<T>
+    {
+        public delegate string CustomizeName(string name);
+
+        public bool ExpandAll { get; set; }
+
+        public CustomizeName PreHeaderName { get; set; }
+
+        public TreeView Generate(T obj)
+        {
+            JObject rss = JObject.Parse(JsonConvert.SerializeObject(obj));
+            var tv = new TreeView();
+            foreach (JProperty x in rss.Properties())
+            {
+                tv.Items.Add(MakeItem(x));
+            }
+            return tv;
+        }
+
+        private TreeViewItem MakeItem(JProperty property)
+        {
+            string headerName = PreHeaderName?.Invoke(property.Name) ?? property.Name;
+            var tvi = new TreeViewItem
+            {
+                Header = headerName,
+                IsExpanded = ExpandAll
+            };
+            foreach (var xx in property.Values())
+            {
+                if (xx.Type == JTokenType.Property)
+                {
+                    tvi.Items.Add(MakeItem(xx as JProperty));
+                }
+                else
+                {
+                    headerName = PreHeaderName?.Invoke(xx.Value<string>()) ?? xx.Value<string>();
+                    tvi.Items.Add(new TreeViewItem
+                    {
+                        Header = headerName,
+                        IsExpanded = ExpandAll
+                    });
+                }
+            }
+            return tvi;
+        }
+    }
+}
