@@ -1,4 +1,3 @@
-using ZenvoVo.Imaging.Halftone;
 using ZenvoVo.Reliance.Commands;
 using ZenvoVo.Reliance.Configuration;
 using Reliance.NET.UI.Models;

@@ -314,7 +314,7 @@ namespace Reliance.NET.UI
                 // skipped.
                 var encoded = Printer?.Base64Logos ?? new List<string>();
                 var result = await screen.AddLogosFromEncodedStrings(encoded);
-                return result == AbstractActionResult.SUCCESS
+                return result == AbstractActionResult.Success
                     ? ReturnCode.SUCCESS
                     : ReturnCode.COMMAND_ERROR;
             }

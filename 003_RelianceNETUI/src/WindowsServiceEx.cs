@@ -3,13 +3,11 @@ using System;
 using System.Linq;
 using System.ServiceProcess;
 using System.Threading.Tasks;
-using static Reliance.NET.Controller.Printer.WinSpool;
 using static ZenvoVo.Core.Extensions;
 using System.Printing;
 using System.Management;
 using System.Diagnostics;
 using System.Collections.Specialized;
-using static ZenvoVo.ProviderSystem.Models.ConfigurationModel;
 
 namespace Reliance.NET.UI
 {

@@ -206,7 +206,7 @@ namespace Reliance.NET.UI.Controls
 		public void ReportFailure( string format, params object[] args )
 		{
 			// The title is set before the message; progress and visibility stay as they were.
-			WindowTitle = Resources.STR_ERROR;
+			WindowTitle = Properties.Resources.STR_ERROR;
 			Message = string.Format( format, args );
 		}
 
@@ -218,7 +218,7 @@ namespace Reliance.NET.UI.Controls
 		public void ReportMessage( string format, params object[] args )
 		{
 			// Overwrites the title, so a message that follows a failure replaces the error title.
-			WindowTitle = Resources.STR_INFORMATION;
+			WindowTitle = Properties.Resources.STR_INFORMATION;
 			Message = string.Format( format, args );
 		}
 

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ZenvoVo.Reliance;
-using Reliance.NET.UI.Converters;
 using Reliance.NET.UI.Properties;
 
 namespace Reliance.NET.UI.Controls

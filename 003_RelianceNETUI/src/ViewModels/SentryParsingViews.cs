@@ -1,7 +1,5 @@
-using ZenvoVo.Reliance.SentryLogging;
 
 using System.Windows;
-using Reliance.NET.UI.ViewModels.Commands;
 using ZenvoVo.Reliance.Configuration;
 using System.ComponentModel;
 

@@ -3,6 +3,7 @@ using NLog;
 using ZenvoVo.Core;
 using ZenvoVo.Reliance;
 using ZenvoVo.Reliance.Calibration;
+using ZenvoVo.Dongle;
 using Reliance.NET.UI.Controls;
 using System;
 using System.Linq;

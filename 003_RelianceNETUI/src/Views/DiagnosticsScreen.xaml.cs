@@ -134,7 +134,7 @@ namespace Reliance.NET.UI.Views
             }
         }
 
-        public override string Title => Resources.TAB_DIAGNOSTICS;
+        public override string Title => Properties.Resources.TAB_DIAGNOSTICS;
         public override bool ShowDefaultButton => false;
         public override bool ShowApplyButton => false;
         public override bool ShowRefreshButton => true;
@@ -390,7 +390,7 @@ namespace Reliance.NET.UI.Views
             // comma-separated.
             if (Status.PrinterErrors == ErrorStatuses.None)
             {
-                ErrorCodes = Resources.STR_FULLY_OPERATIONAL;
+                ErrorCodes = Properties.Resources.STR_FULLY_OPERATIONAL;
                 SetStatusIcon(statusErrors, ActionStatus.Okay);
             }
             else
@@ -402,7 +402,7 @@ namespace Reliance.NET.UI.Views
             if (Status.SensorStatus != SensorStatuses.None)
                 SensorCodes = string.Join(", ", Status.SensorStatus.GetFlags().Select(x => x.GetEnumName()).ToList());
             else
-                SensorCodes = Resources.STR_NONE;
+                SensorCodes = Properties.Resources.STR_NONE;
         }
 
         private void SetStatusIcon(Rectangle rect, ActionStatus status)
@@ -440,7 +440,7 @@ namespace Reliance.NET.UI.Views
             if (_mStatusPoll == null)
             {
                 IsMonitorRunning = true;
-                RunningMessage = Resources.STR_MONITOR_RUNNING;
+                RunningMessage = Properties.Resources.STR_MONITOR_RUNNING;
                 // The due time of zero makes the first poll run at once, then every 1000 ms on a
                 // thread-pool thread; the state string is never read by the callback.
                 _mStatusPoll = new Timer(e1 => { PollStatus(); }, "minute clock", TimeSpan.FromSeconds(0),
@@ -493,7 +493,7 @@ namespace Reliance.NET.UI.Views
         private async void btnStartCalibration_Click(object sender, RoutedEventArgs e)
         {
             IsCalibrating = true;
-            RunningMessage = Resources.STR_CALIBRATING;
+            RunningMessage = Properties.Resources.STR_CALIBRATING;
 
             PrintManager.Printer?.StartCalibration();
 

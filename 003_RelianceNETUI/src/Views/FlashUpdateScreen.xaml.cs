@@ -52,7 +52,7 @@ namespace Reliance.NET.UI.Views
     #region Properties
 
     /// <inheritdoc />
-    public override string Title => Resources.TAB_FLASH;
+    public override string Title => Properties.Resources.TAB_FLASH;
 
     /// <inheritdoc />
     public override RelianceAppModes SupportedModes
@@ -72,7 +72,7 @@ namespace Reliance.NET.UI.Views
       // Make sure we have a selected firmware path
       if (string.IsNullOrEmpty(imagePath))
       {
-        await DialogManager.ShowMessageAsync(mainWindow, Resources.STR_ERROR, Resources.STR_NO_FW_SELECTED);
+        await DialogManager.ShowMessageAsync(mainWindow, Properties.Resources.STR_ERROR, Properties.Resources.STR_NO_FW_SELECTED);
         this.flashController.ActionButtonEnabled = false;
         return;
       }
@@ -96,7 +96,7 @@ namespace Reliance.NET.UI.Views
       {
         // A path that no longer exists is cleared so the same missing file cannot be retried.
         this.flashController.ClearSelectedPath();
-        await DialogManager.ShowMessageAsync(mainWindow, Resources.STR_ERROR, Resources.STR_FW_NOT_FOUND);
+        await DialogManager.ShowMessageAsync(mainWindow, Properties.Resources.STR_ERROR, Properties.Resources.STR_FW_NOT_FOUND);
       }
     }
 
@@ -111,7 +111,7 @@ namespace Reliance.NET.UI.Views
       var printer = PrintManager.Printer;
       if (printer == null)
       {
-        await DialogManager.ShowMessageAsync(mainWindow, Resources.STR_ERROR, Resources.NO_PRINTER_CONNECTED);
+        await DialogManager.ShowMessageAsync(mainWindow, Properties.Resources.STR_ERROR, Properties.Resources.NO_PRINTER_CONNECTED);
         this.flashController.ActionButtonEnabled = false;
         return;
       }
@@ -120,14 +120,14 @@ namespace Reliance.NET.UI.Views
       var currentRevlev = this.GetCurrentRevlev();
       if (currentRevlev == null)
       {
-        await DialogManager.ShowMessageAsync(mainWindow, Resources.STR_ERROR, Resources.DEVICE_NOT_RESPONDING);
+        await DialogManager.ShowMessageAsync(mainWindow, Properties.Resources.STR_ERROR, Properties.Resources.DEVICE_NOT_RESPONDING);
         this.flashController.ActionButtonEnabled = false;
         return;
       }
 
       Log.Info("Update from {0} to {1}", currentRevlev, fileRevision);
 
-      var progress = new SafeProgressDialog { Title = Resources.STR_UPDATING, Message = Resources.DO_NOT_UNPLUG_PRINTER, ShowProgressBar = true };
+      var progress = new SafeProgressDialog { Title = Properties.Resources.STR_UPDATING, Message = Properties.Resources.DO_NOT_UNPLUG_PRINTER, ShowProgressBar = true };
       // The progress dialog is shown on the UI dispatcher before flashing starts, so its monitor
       // can report progress from the first byte.
       await this.Dispatcher.InvokeAsync(async () => { await ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress); });
@@ -203,7 +203,7 @@ namespace Reliance.NET.UI.Views
       var installResult = await printer.InstallFontsAsync(fontsToInstall, new DevNullMonitor());
       Log.Info("Attempt to install font returned {0}", installResult);
 
-      var progress = new SafeProgressDialog { Title = Resources.STR_UPDATING_FONT_MODULE, Message = Resources.DO_NOT_UNPLUG_PRINTER, ShowProgressBar = true };
+      var progress = new SafeProgressDialog { Title = Properties.Resources.STR_UPDATING_FONT_MODULE, Message = Properties.Resources.DO_NOT_UNPLUG_PRINTER, ShowProgressBar = true };
       await this.Dispatcher.InvokeAsync(async () => { await ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress); });
 
       Log.Info("Attempting to install default fonts");

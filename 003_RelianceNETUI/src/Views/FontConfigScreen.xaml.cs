@@ -38,11 +38,11 @@ namespace Reliance.NET.UI.Views
             // read.
             SelectedCpi = 7;
             DataContext = this;
-            AboutText = Resources.CONFIGURE_FONT_CPI_AND_CODEPAGE;
+            AboutText = Properties.Resources.CONFIGURE_FONT_CPI_AND_CODEPAGE;
             MinimumVersion = Revlev.From("1.22.159");
         }
 
-        public override string Title => Resources.TAB_FONT_CONFIG;
+        public override string Title => Properties.Resources.TAB_FONT_CONFIG;
         public override bool CanBeReadonly => true;
         public override bool ShowDefaultButton => true;
         public override bool ShowApplyButton => false;
@@ -287,14 +287,14 @@ namespace Reliance.NET.UI.Views
 
             var progress = new SafeProgressDialog
             {
-                Title = Resources.STR_UPDATING,
-                Message = Resources.DO_NOT_UNPLUG_PRINTER,
+                Title = Properties.Resources.STR_UPDATING,
+                Message = Properties.Resources.DO_NOT_UNPLUG_PRINTER,
                 ShowProgressBar = true
             };
             await Dispatcher.InvokeAsync(async () =>
             {
                 await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(
-                    GetWindow(this),
+                    Window.GetWindow(this),
                     progress,
                     MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
             });
@@ -339,8 +339,8 @@ namespace Reliance.NET.UI.Views
                     {
                         if (showDialog)
                         {
-                            var message = string.Format(Resources.FMT_FONT_MODULE_UPDATE_ERR, result.GetEnumName());
-                            ShowMessage(Resources.STR_ERROR, message);
+                            var message = string.Format(Properties.Resources.FMT_FONT_MODULE_UPDATE_ERR, result.GetEnumName());
+                            ShowMessage(Properties.Resources.STR_ERROR, message);
                         }
                     }
                 }
@@ -371,11 +371,11 @@ namespace Reliance.NET.UI.Views
             {
                 if (result == ReturnCode.SUCCESS)
                 {
-                    await window.ShowMessageAsync(Resources.STR_SUCCESS, Resources.SUCCESS_SAVED_SETTINGS);
+                    await window.ShowMessageAsync(Properties.Resources.STR_SUCCESS, Properties.Resources.SUCCESS_SAVED_SETTINGS);
                 }
                 else
                 {
-                    await window.ShowMessageAsync(Resources.STR_ERROR, Resources.ERROR_SAVED_SETTINGS);
+                    await window.ShowMessageAsync(Properties.Resources.STR_ERROR, Properties.Resources.ERROR_SAVED_SETTINGS);
                 }
             }
 
@@ -564,12 +564,12 @@ namespace Reliance.NET.UI.Views
             if (installedCt <= 0)
             {
                 button.IsChecked = true;
-                ShowMessage(Resources.STR_ERROR, Resources.STR_CODEPAGE_MIN);
+                ShowMessage(Properties.Resources.STR_ERROR, Properties.Resources.STR_CODEPAGE_MIN);
             }
             else if (installedCt > 4)
             {
                 button.IsChecked = false;
-                ShowMessage(Resources.STR_ERROR, Resources.STR_CODEPAGE_MAX);
+                ShowMessage(Properties.Resources.STR_ERROR, Properties.Resources.STR_CODEPAGE_MAX);
             }
 
             // When the selected row is the default but has just been uninstalled, the default
@@ -587,7 +587,7 @@ namespace Reliance.NET.UI.Views
             }
 
             first.IsDefault = true;
-            ShowMessage(Resources.STR_ERROR, Resources.STR_CODEPAGE_INSTALLED_DEFAULT);
+            ShowMessage(Properties.Resources.STR_ERROR, Properties.Resources.STR_CODEPAGE_INSTALLED_DEFAULT);
         }
 
         private ReturnCode DoPrintTestFontPage()
@@ -626,12 +626,12 @@ namespace Reliance.NET.UI.Views
             Log.Info("Font is not okay, reprogramming font module");
             var progress = new SafeProgressDialog
             {
-                Title = Resources.STR_UPDATING_FONT_MODULE,
-                Message = Resources.DO_NOT_UNPLUG_PRINTER,
+                Title = Properties.Resources.STR_UPDATING_FONT_MODULE,
+                Message = Properties.Resources.DO_NOT_UNPLUG_PRINTER,
                 ShowProgressBar = true
             };
             await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(
-                GetWindow(window),
+                Window.GetWindow(window),
                 progress,
                 MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
 
@@ -662,7 +662,7 @@ namespace Reliance.NET.UI.Views
             var addedItem = e.AddedItems[0] as CodepageListItem;
             if (addedItem == null)
             {
-                AboutText = Resources.CONFIGURE_FONT_CPI_AND_CODEPAGE;
+                AboutText = Properties.Resources.CONFIGURE_FONT_CPI_AND_CODEPAGE;
                 PreviewText = string.Empty;
                 return;
             }
@@ -670,7 +670,7 @@ namespace Reliance.NET.UI.Views
             AboutText = addedItem.Comments;
             ProofImageUri = addedItem.ProofPath;
             // The preview label shows only when the row has a proof image path.
-            PreviewText = string.IsNullOrEmpty(ProofImageUri) ? string.Empty : Resources.STR_PREVIEW;
+            PreviewText = string.IsNullOrEmpty(ProofImageUri) ? string.Empty : Properties.Resources.STR_PREVIEW;
         }
 
         private void IsInstaledCheckBox_Click(object sender, RoutedEventArgs e)
@@ -712,11 +712,11 @@ namespace Reliance.NET.UI.Views
 
             if (result == ReturnCode.SUCCESS)
             {
-                ShowMessage(Resources.STR_SUCCESS, Resources.STR_TEST_PAGE_OKAY);
+                ShowMessage(Properties.Resources.STR_SUCCESS, Properties.Resources.STR_TEST_PAGE_OKAY);
             }
             else
             {
-                ShowMessage(Resources.STR_ERROR, string.Format(Resources.FMT_TEST_PAGE_ERROR, result.GetEnumName()));
+                ShowMessage(Properties.Resources.STR_ERROR, string.Format(Properties.Resources.FMT_TEST_PAGE_ERROR, result.GetEnumName()));
             }
         }
     }

@@ -9,7 +9,6 @@ using ZenvoVo.Imaging;
 using ZenvoVo.Reliance;
 using ZenvoVo.Reliance.Calibration;
 using Reliance.NET.UI.Properties;
-using Reliance.NET.UI.Utils;
 using Extensions = ZenvoVo.Core.Extensions;
 using System.Windows.Controls;
 
@@ -37,7 +36,7 @@ namespace Reliance.NET.UI.Views
             ImageUri = relianceWireFrame;
         }
 
-        public override string Title => Resources.TAB_HOME;
+        public override string Title => Properties.Resources.TAB_HOME;
 
         public string ErrorCodes
         {
@@ -75,7 +74,7 @@ namespace Reliance.NET.UI.Views
             // operational without checking any.
             if (printer.BootId.Equals("Bootloader"))
             {
-                ErrorCodes = Resources.STR_FULLY_OPERATIONAL;
+                ErrorCodes = Properties.Resources.STR_FULLY_OPERATIONAL;
                 return await Task.Factory.StartNew(() => AbstractActionResult.NoAction);
             }
 
@@ -96,7 +95,7 @@ namespace Reliance.NET.UI.Views
             // replaces the blank text.
             if (string.IsNullOrEmpty(ErrorCodes))
             {
-                ErrorCodes = Resources.STR_FULLY_OPERATIONAL;
+                ErrorCodes = Properties.Resources.STR_FULLY_OPERATIONAL;
             }
 
             return await Task.Factory.StartNew(() => AbstractActionResult.Success);

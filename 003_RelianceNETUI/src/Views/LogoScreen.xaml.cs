@@ -12,7 +12,6 @@ using ZenvoVo.Reliance;
 using Reliance.NET.UI.Controls;
 using Reliance.NET.UI.Properties;
 using ZenvoVo.Imaging;
-using Reliance.NET.UI.Utils;
 
 namespace Reliance.NET.UI.Views
 {
@@ -283,7 +282,7 @@ namespace Reliance.NET.UI.Views
         {
             if (IsStorageExceeded)
             {
-                await DialogManager.ShowMessageAsync((Application.Current.MainWindow as MetroWindow), Resources.STR_ERROR, "You are out of space. Delete some logos until the storage bar turns blue.");
+                await DialogManager.ShowMessageAsync((Application.Current.MainWindow as MetroWindow), Properties.Resources.STR_ERROR, "You are out of space. Delete some logos until the storage bar turns blue.");
                 return;
             }
 
@@ -300,14 +299,14 @@ namespace Reliance.NET.UI.Views
             if (KBUsedForLogos + requestedKb > TotalBankSizeKb)
             {
                 var over = KBUsedForLogos + requestedKb - TotalBankSizeKb;
-                await DialogManager.ShowMessageAsync((Application.Current.MainWindow as MetroWindow), Resources.STR_NOT_ENOUGH_SPACE,
-                    string.Format(Resources.FMT_EXCEEDED_STORAGE_SPACE, over));
+                await DialogManager.ShowMessageAsync((Application.Current.MainWindow as MetroWindow), Properties.Resources.STR_NOT_ENOUGH_SPACE,
+                    string.Format(Properties.Resources.FMT_EXCEEDED_STORAGE_SPACE, over));
                 return false;
             }
             return true;
         }
 
-        public override string Title => Resources.TAB_LOGO;
+        public override string Title => Properties.Resources.TAB_LOGO;
 
         public override bool ShowDefaultButton => false;
 
@@ -327,8 +326,8 @@ namespace Reliance.NET.UI.Views
 
             var progress = new SafeProgressDialog()
             {
-                Title = Resources.STR_READING_LOGO_SETTINGS,
-                Message = Resources.DO_NOT_UNPLUG_PRINTER,
+                Title = Properties.Resources.STR_READING_LOGO_SETTINGS,
+                Message = Properties.Resources.DO_NOT_UNPLUG_PRINTER,
                 ShowProgressBar = true
             };
             var metroWindow = Application.Current.MainWindow as MetroWindow;
@@ -385,21 +384,21 @@ namespace Reliance.NET.UI.Views
             var metroWindow = Application.Current.MainWindow as MetroWindow;
             if (PrintManager.Printer is null)
             {
-                await DialogManager.ShowMessageAsync(metroWindow, Resources.STR_ERROR,
-                    Resources.NO_PRINTER_CONNECTED);
+                await DialogManager.ShowMessageAsync(metroWindow, Properties.Resources.STR_ERROR,
+                    Properties.Resources.NO_PRINTER_CONNECTED);
                 return AbstractActionResult.Failure;
             }
 
             if (IsStorageExceeded)
             {
-                await DialogManager.ShowMessageAsync(metroWindow, Resources.STR_ERROR, "You are out of space. Delete some logos until the storage bar turns blue.");
+                await DialogManager.ShowMessageAsync(metroWindow, Properties.Resources.STR_ERROR, "You are out of space. Delete some logos until the storage bar turns blue.");
                 return AbstractActionResult.Failure;
             }
 
             var progress = new SafeProgressDialog()
             {
-                Title = Resources.STR_UPDATING,
-                Message = Resources.DO_NOT_UNPLUG_PRINTER,
+                Title = Properties.Resources.STR_UPDATING,
+                Message = Properties.Resources.DO_NOT_UNPLUG_PRINTER,
                 ShowProgressBar = true
             };
             // Editors with no image are left out, so the logos stored are renumbered without gaps.

@@ -15,9 +15,7 @@ using NLog;
 using ZenvoVo.Reliance;
 using ZenvoVo.Reliance.Configuration;
 using ZenvoVo.Reliance.Configuration.Configurables;
-using ZenvoVo.Reliance.Extensions;
 using Reliance.NET.UI.Controls;
-using Reliance.NET.UI.Extensions;
 using Reliance.NET.UI.Models;
 
 namespace Reliance.NET.UI.Views
