@@ -93,7 +93,8 @@ namespace Reliance.NET.UI
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             Log.Error(e.Exception, "Unhandled UI exception");
-            MessageBox.Show(e.Exception.Message, Properties.Resources.STR_ERROR,
+            // Application has members named Properties and Resources, hence the full name.
+            MessageBox.Show(e.Exception.Message, Reliance.NET.UI.Properties.Resources.STR_ERROR,
                 MessageBoxButton.OK, MessageBoxImage.Error);
             e.Handled = true;
         }
