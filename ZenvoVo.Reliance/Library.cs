@@ -1,0 +1,10 @@
+namespace ZenvoVo.Reliance
+{
+    public static class Library
+    {
+        /// <summary>
+        /// The version of this library.
+        /// </summary>
+        public static string Version => typeof(Library).Assembly.GetName().Version?.ToString() ?? string.Empty;
+    }
+}
