@@ -19,7 +19,6 @@ namespace Reliance.NET.UI.Models
         }
 
         public int Id => _details.Id;
-        public string Name => _details.Name;
         public string Comments => _details.Comments;
         public string ProofPath => _details.ProofPath;
 
