@@ -24,5 +24,33 @@ namespace ZenvoVo.Reliance.Commands
         public const byte SetRtc = 0x1E;
         public const byte GetPcbRevision = 0x1F;
         public const byte SetPcbRevision = 0x20;
+
+        // Tickets
+        public const byte PrintConfigurationTicket = 0x30;
+        public const byte PrintBlankTicket = 0x31;
+        public const byte PrintCalibrationTicket = 0x32;
+        public const byte PrintInstalledFonts = 0x33;
+
+        // Fonts
+        public const byte GetFontModule = 0x40;
+        public const byte GetInstalledCodepages = 0x41;
+        public const byte CheckFontIntegrity = 0x42;
+        public const byte ClearCodepages = 0x43;
+        public const byte InstallCodepage = 0x44;
+
+        // Firmware and font module images: start (target, size), blocks (offset, data, CRC),
+        // finish (CRC of the whole image).
+        public const byte FlashStart = 0x50;
+        public const byte FlashBlock = 0x51;
+        public const byte FlashFinish = 0x52;
+        public const byte FlashTargetFirmware = 0x00;
+        public const byte FlashTargetFontModule = 0x01;
+
+        // Calibration, memory and counters
+        public const byte StartCalibration = 0x60;
+        public const byte ReadCalibration = 0x61;
+        public const byte ReadExtFlashInitFlag = 0x62;
+        public const byte EraseExtFlash = 0x63;
+        public const byte ReadLifetimeTelemetry = 0x64;
     }
 }

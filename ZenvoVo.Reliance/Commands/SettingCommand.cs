@@ -7,17 +7,20 @@ namespace ZenvoVo.Reliance.Commands
     /// A setting the printer keeps: the command that writes it and the one that reads it back.
     /// A write is the set prefix, KeyLength key bytes (an index), then the value; a read is the get
     /// prefix and the same key bytes, and the reply is the stored value. Where LengthByteAt is not
-    /// negative, the value carries a length byte at that offset that the reply leaves out.
+    /// negative, the value carries a length byte at that offset that the reply leaves out. Where
+    /// PadTo is above zero, the reply is the value padded with zeros to that length, as the printer
+    /// keeps such values in fixed-size fields (an unset one reads as all zeros).
     /// </summary>
     public class SettingCommand
     {
-        public SettingCommand(byte[] setPrefix, byte[] getPrefix, int keyLength = 0, int maxValueLength = 255, int lengthByteAt = -1)
+        public SettingCommand(byte[] setPrefix, byte[] getPrefix, int keyLength = 0, int maxValueLength = 255, int lengthByteAt = -1, int padTo = 0)
         {
             SetPrefix = setPrefix;
             GetPrefix = getPrefix;
             KeyLength = keyLength;
             MaxValueLength = maxValueLength;
             LengthByteAt = lengthByteAt;
+            PadTo = padTo;
         }
 
         public byte[] SetPrefix { get; }
@@ -33,23 +36,27 @@ namespace ZenvoVo.Reliance.Commands
 
         public int LengthByteAt { get; }
 
+        public int PadTo { get; }
+
         public static IReadOnlyList<SettingCommand> All { get; } = new List<SettingCommand>
         {
             new([0x82, 0x0b], [0x82, 0x0c], maxValueLength: 1),
             new([0x82, 0x0d], [0x82, 0x0e], maxValueLength: 1),
+            new([0x82, 0x0f], [0x82, 0x10], maxValueLength: 4),
             new([0x91, 0x01], [0x91, 0x02], maxValueLength: 8),
             new([0x91, 0x03], [0x91, 0x04], maxValueLength: 2),
             new([0x91, 0x05], [0x91, 0x06], keyLength: 1, maxValueLength: 2),
+            new([0x91, 0x07], [0x91, 0x08], keyLength: 1, maxValueLength: 5),
             new([0x91, 0x1b], [0x91, 0x1c], maxValueLength: 1),
-            new([0xA9], [0xA8], maxValueLength: 24),
-            new([0xAB], [0xAA], maxValueLength: 20),
+            new([0xA9], [0xA8], maxValueLength: 24, padTo: 24),
+            new([0xAB], [0xAA], maxValueLength: 20, padTo: 20),
             new([0xAD], [0xAC], maxValueLength: 1),
-            new([0xAF], [0xAE], maxValueLength: 20),
+            new([0xAF], [0xAE], maxValueLength: 20, padTo: 20),
             new([0xB1], [0xB0], maxValueLength: 2),
-            new([0xB3], [0xB2], keyLength: 1, maxValueLength: 21, lengthByteAt: 0),
-            new([0xB5], [0xB4], keyLength: 1, maxValueLength: 22, lengthByteAt: 1),
-            new([0xB7], [0xB6], keyLength: 2, maxValueLength: 21, lengthByteAt: 0),
-            new([0xB9], [0xB8], keyLength: 1, maxValueLength: 20),
+            new([0xB3], [0xB2], keyLength: 1, maxValueLength: 21, lengthByteAt: 0, padTo: 20),
+            new([0xB5], [0xB4], keyLength: 1, maxValueLength: 22, lengthByteAt: 1, padTo: 21),
+            new([0xB7], [0xB6], keyLength: 2, maxValueLength: 21, lengthByteAt: 0, padTo: 20),
+            new([0xB9], [0xB8], keyLength: 1, maxValueLength: 20, padTo: 20),
         };
 
         public bool IsSetter(byte[] command) => Matches(command, SetPrefix);

@@ -147,20 +147,23 @@ namespace ReliancePrinterStandIn
             foreach (var setting in SettingCommand.All)
             {
                 if (setting.IsGetter(command))
-                    return Ack(_ram.TryGetValue(Key(command), out var stored) ? stored : new byte[0]);
+                {
+                    var stored = _ram.TryGetValue(Key(command), out var value) ? value : new byte[0];
+                    return Ack(stored.Concat(new byte[Math.Max(0, setting.PadTo - stored.Length)]).ToArray());
+                }
 
                 if (!setting.IsSetter(command))
                     continue;
 
                 var key = Key(setting.GetPrefix.Concat(command.Skip(setting.SetPrefix.Length).Take(setting.KeyLength)).ToArray());
-                var value = command.Skip(setting.SetPrefix.Length + setting.KeyLength).ToList();
-                if (value.Count > setting.MaxValueLength)
+                var written = command.Skip(setting.SetPrefix.Length + setting.KeyLength).ToList();
+                if (written.Count > setting.MaxValueLength)
                     return Nak();
 
-                if (setting.LengthByteAt >= 0 && setting.LengthByteAt < value.Count)
-                    value.RemoveAt(setting.LengthByteAt);
+                if (setting.LengthByteAt >= 0 && setting.LengthByteAt < written.Count)
+                    written.RemoveAt(setting.LengthByteAt);
 
-                _ram[key] = value.ToArray();
+                _ram[key] = written.ToArray();
                 return Ack();
             }
 

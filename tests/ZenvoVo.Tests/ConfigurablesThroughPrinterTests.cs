@@ -53,7 +53,7 @@ namespace ZenvoVo.Tests
                 new StitoTemplateConfigurable { Value = new StitoTemplateConfiguration { Index = 1, Enabled = true, Keyword = F("CASHOUT") } },
                 new StitoTemplateConfigurable { Value = new StitoTemplateConfiguration { Index = 1 } });
             Assert.True(template.Enabled);
-            Assert.Equal("CASHOUT", template.Keyword.Value);
+            Assert.Equal("CASHOUT", template.Keyword.Value.TrimEnd((char)0));
 
             var field = RoundTrip(
                 new StitoFieldConfigurable { Value = new StitoFieldConfiguration { TemplateIndex = 1, FieldIndex = 4, Keyword = F("<date-time>") } },
@@ -61,7 +61,7 @@ namespace ZenvoVo.Tests
             Assert.Equal("<date-time>", field.Keyword.Value);
 
             var otherField = await _printer.GetConfigurableAsync(new StitoFieldConfigurable { Value = new StitoFieldConfiguration { TemplateIndex = 1, FieldIndex = 5 } });
-            Assert.Null(otherField);
+            Assert.Equal(string.Empty, otherField.Keyword.Value);
         }
 
         [Fact]
@@ -76,7 +76,7 @@ namespace ZenvoVo.Tests
 
             var slot = RoundTrip(new Sentry2MultiDuplicateConfigurable { id = 2, Value = new Sentry2MultiDuplicateConfig { DuplicateKeyword = "DUP3" } }, new Sentry2MultiDuplicateConfigurable { id = 2 });
             Assert.Equal(("DUP3", 2), (slot.DuplicateKeyword, slot.id));
-            Assert.Null(_printer.GetConfigurable(new Sentry2MultiDuplicateConfigurable { id = 1 }).DuplicateKeyword);
+            Assert.Equal(string.Empty, _printer.GetConfigurable(new Sentry2MultiDuplicateConfigurable { id = 1 }).DuplicateKeyword);
         }
 
         [Fact]
