@@ -47,10 +47,11 @@ namespace MahApps.Metro.SimpleChildWindow
 
         public ChildWindow()
         {
-            // Keyboard focus starts in the content unless the content already took it.
+            // Keyboard focus starts in the content unless the content already took it; with nothing
+            // to focus there the child window takes it, so Escape still reaches it.
             Loaded += (s, e) =>
             {
-                if (!IsKeyboardFocusWithin) MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+                if (!IsKeyboardFocusWithin && !MoveFocus(new TraversalRequest(FocusNavigationDirection.First))) Focus();
             };
         }
 
