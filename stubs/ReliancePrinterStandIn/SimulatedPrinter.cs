@@ -36,7 +36,11 @@ namespace ReliancePrinterStandIn
                 [Key(0x91, 0x02)] = new SerialConfigurationBuilder().SetBaudRate(9600).SetDataBits(8)
                     .SetParity(SerialParity.None).SetStopBits(SerialStopbits.One).SetFlowControl(SerialHandshake.NONE).Build().Serialize(),
             };
+            _saved[Key(0x82, 0x10)] = new FontConfiguration { FontSize = RelianceFontSizes.CPI11, FontWhich = 'A', CodePage = 437 }.Serialize();
             _ram = new Dictionary<string, byte[]>(_saved);
+            // A font module of an older revision than the library's default one.
+            _fontModule = new ushort[] { 0x0001, 0x0002, (ushort)_moduleCodepages.Count }.Concat(_moduleCodepages).SelectMany(BigEndian).ToArray();
+            _fontModuleCrc = Crc16.Compute(_fontModule);
         }
 
         public Revlev Firmware { get; private set; }
@@ -99,8 +103,7 @@ namespace ReliancePrinterStandIn
                 case RelianceCommands.GetStatus:
                     return Ack(CurrentStatus().Serialize());
                 case RelianceCommands.Reboot:
-                    InBootloader = false;
-                    _ram = new Dictionary<string, byte[]>(_saved);
+                    Restart();
                     return Ack();
                 case RelianceCommands.EnterBootloader:
                     InBootloader = true;
@@ -111,6 +114,10 @@ namespace ReliancePrinterStandIn
                 case RelianceCommands.EraseLogs:
                     _log.Clear();
                     return Ack();
+                case RelianceCommands.FlashStart:
+                case RelianceCommands.FlashBlock:
+                case RelianceCommands.FlashFinish:
+                    return HandleFlash(command[0], args);
             }
 
             // What follows needs the application firmware.
@@ -136,7 +143,7 @@ namespace ReliancePrinterStandIn
                     return Ack();
             }
 
-            return HandleSetting(command) ?? Unknown(command);
+            return HandleMaintenance(command[0], args) ?? HandleSetting(command) ?? Unknown(command);
         }
 
         /// <summary>
@@ -185,7 +192,7 @@ namespace ReliancePrinterStandIn
             {
                 PrinterErrors = Errors,
                 SensorStatus = PaperPresent ? SensorStatuses.Note | SensorStatuses.Path : SensorStatuses.None,
-                TicketStatus = TicketStatuses.Idle,
+                TicketStatus = _ticketPresented ? TicketStatuses.Presented : TicketStatuses.Idle,
                 HeadVoltage = 24.1f,
                 HeadTemp = 31,
                 PaperRaw = PaperPresent ? 410 : 3650,
