@@ -148,22 +148,29 @@ namespace ZenvoVo.Reliance
                 return ReturnCode.INVALID_VALUE;
             }
 
-            var result = ToReturnCode(Send(new[] { RelianceCommands.FlashStart, target }.Concat(BigEndian(image.Length))));
+            var result = SendImage(target, new byte[0], image, monitor.ReportProgress);
+            if (result != ReturnCode.SUCCESS)
+                monitor.ReportFailure("The update failed: {0}", result.GetEnumName());
+
+            return result;
+        }
+
+        /// <summary>
+        /// Sends an image: its start (target, size, then what the target needs to know), its
+        /// blocks each with its CRC, then the CRC of the whole image. Reports progress 0 to 100.
+        /// </summary>
+        private ReturnCode SendImage(byte target, byte[] startArgs, byte[] image, System.Action<double> progress)
+        {
+            var result = ToReturnCode(Send(new[] { RelianceCommands.FlashStart, target }.Concat(BigEndian(image.Length)).Concat(startArgs)));
             for (var offset = 0; result == ReturnCode.SUCCESS && offset < image.Length; offset += BlockSize)
             {
                 var block = image.Skip(offset).Take(BlockSize).ToArray();
                 var command = new[] { RelianceCommands.FlashBlock }.Concat(BigEndian(offset)).Concat(block).Concat(Crc(block));
                 result = ToReturnCode(Send(command));
-                monitor.ReportProgress(100.0 * (offset + block.Length) / image.Length);
+                progress(100.0 * (offset + block.Length) / image.Length);
             }
 
-            if (result == ReturnCode.SUCCESS)
-                result = ToReturnCode(Send(new[] { RelianceCommands.FlashFinish }.Concat(Crc(image))));
-
-            if (result != ReturnCode.SUCCESS)
-                monitor.ReportFailure("The update failed: {0}", result.GetEnumName());
-
-            return result;
+            return result == ReturnCode.SUCCESS ? ToReturnCode(Send(new[] { RelianceCommands.FlashFinish }.Concat(Crc(image)))) : result;
         }
 
         private static byte[] BigEndian(int value) => new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };

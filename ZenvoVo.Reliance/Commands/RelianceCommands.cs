@@ -45,6 +45,15 @@ namespace ZenvoVo.Reliance.Commands
         public const byte FlashFinish = 0x52;
         public const byte FlashTargetFirmware = 0x00;
         public const byte FlashTargetFontModule = 0x01;
+        public const byte FlashTargetLogo = 0x02;
+
+        // Logos: a logo is stored as an image of target FlashTargetLogo whose start also names its
+        // slot, width and height; read back in pieces of (slot, offset, length).
+        public const byte GetLogoBankSize = 0x70;
+        public const byte GetLogoHeader = 0x71;
+        public const byte EraseLogos = 0x72;
+        public const byte ReadLogo = 0x73;
+        public const byte PrintLogo = 0x74;
 
         // Calibration, memory and counters
         public const byte StartCalibration = 0x60;

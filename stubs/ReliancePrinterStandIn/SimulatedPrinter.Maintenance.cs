@@ -90,6 +90,7 @@ namespace ReliancePrinterStandIn
                 case RelianceCommands.ReadExtFlashInitFlag:
                     return Ack((byte)(ExtFlashInitialized ? 1 : 0));
                 case RelianceCommands.EraseExtFlash:
+                    EraseLogoBank();
                     ExtFlashInitialized = true;
                     return Ack();
                 case RelianceCommands.ReadLifetimeTelemetry:
@@ -97,7 +98,7 @@ namespace ReliancePrinterStandIn
                         .SelectMany(c => BigEndian((ushort)(c >> 16)).Concat(BigEndian((ushort)c))).ToArray());
             }
 
-            return null;
+            return HandleLogo(command, args);
         }
 
         private IPacket PrintTicket()
@@ -118,9 +119,11 @@ namespace ReliancePrinterStandIn
         {
             switch (command)
             {
-                case RelianceCommands.FlashStart when args.Length == 5:
+                case RelianceCommands.FlashStart when args.Length >= 5:
                     _imageTarget = args[0];
                     _imageSize = (args[1] << 24) | (args[2] << 16) | (args[3] << 8) | args[4];
+                    if (_imageTarget > RelianceCommands.FlashTargetLogo || _imageTarget == RelianceCommands.FlashTargetLogo && (InBootloader || !StartLogo(_imageSize, args.Skip(5).ToArray())))
+                        return DropImage();
                     _image = new List<byte>();
                     return Ack();
                 case RelianceCommands.FlashBlock when _image != null && args.Length > 6:
@@ -136,7 +139,12 @@ namespace ReliancePrinterStandIn
                     if (image.Length != _imageSize || Crc16.Compute(image) != ((args[0] << 8) | args[1]))
                         return DropImage();
                     _image = null;
-                    return _imageTarget == RelianceCommands.FlashTargetFirmware ? KeepFirmware(image) : KeepFontModule(image);
+                    return _imageTarget switch
+                    {
+                        RelianceCommands.FlashTargetFirmware => KeepFirmware(image),
+                        RelianceCommands.FlashTargetFontModule => KeepFontModule(image),
+                        _ => KeepLogo(image),
+                    };
             }
 
             return DropImage();

@@ -16,7 +16,7 @@ namespace ZenvoVo.Tests
         /// <summary>
         /// Draws an image, saves it as a PNG file and reads the file back as the UI does.
         /// </summary>
-        private static BinaryFile PngFile(int width, int height, Func<int, int, Color> colorAt)
+        internal static BinaryFile PngFile(int width, int height, Func<int, int, Color> colorAt)
         {
             var path = Path.Combine(Path.GetTempPath(), $"logo_{Guid.NewGuid():N}.png");
             using (var image = new Bitmap(width, height))
