@@ -38,6 +38,14 @@ namespace ZenvoVo.Reliance
         public ReturnCode PrintInstalledFonts() => ToReturnCode(Send(RelianceCommands.PrintInstalledFonts));
 
         /// <summary>
+        /// Prints data as the printer's ESC/POS interpreter reads it: text and escape commands.
+        /// </summary>
+        public Task<ReturnCode> PrintDataAsync(byte[] data)
+        {
+            return Task.Run(() => ToReturnCode(Send(new[] { RelianceCommands.PrintData }.Concat(data))));
+        }
+
+        /// <summary>
         /// Reads the bezel light of each printer state; states that could not be read are left out.
         /// </summary>
         public Task<IList<BezelConfiguration>> GetBezelConfigurationAsync()

@@ -30,6 +30,7 @@ namespace ZenvoVo.Reliance.Commands
         public const byte PrintBlankTicket = 0x31;
         public const byte PrintCalibrationTicket = 0x32;
         public const byte PrintInstalledFonts = 0x33;
+        public const byte PrintData = 0x35;
 
         // Fonts
         public const byte GetFontModule = 0x40;

@@ -58,6 +58,7 @@ namespace ReliancePrinterStandIn
                 case RelianceCommands.PrintConfigurationTicket:
                 case RelianceCommands.PrintCalibrationTicket:
                 case RelianceCommands.PrintInstalledFonts:
+                case RelianceCommands.PrintData when args.Length > 0:
                 case RelianceCommands.PrintBlankTicket when args.Length == 4 && ((args[2] << 8) | args[3]) > 0:
                     return PrintTicket();
                 case RelianceCommands.GetFontModule:

@@ -164,6 +164,7 @@ namespace ZenvoVo.Tests
             Assert.Equal(ReturnCode.SUCCESS, await _printer.PrintConfigurationTicketAsync());
             Assert.Equal(ReturnCode.SUCCESS, _printer.PrintBlankTicket(100, 1057));
             Assert.Equal(ReturnCode.SUCCESS, _printer.PrintCalibrationTicket());
+            Assert.Equal(ReturnCode.SUCCESS, await _printer.PrintDataAsync(Encoding.ASCII.GetBytes("\u001ba1Hello World!\n")));
             Assert.Equal(TicketStatuses.Presented, _printer.GetStatus().TicketStatus);
             _device.PaperPresent = false;
             Assert.Equal(ReturnCode.COMMAND_ERROR, _printer.PrintInstalledFonts());
@@ -171,7 +172,7 @@ namespace ZenvoVo.Tests
 
             var telemetry = await _printer.ReadLifetimeTelemetryAsync();
 
-            Assert.Equal((3u, 1u), (telemetry.TicketsPrinted, telemetry.Reboots));
+            Assert.Equal((4u, 1u), (telemetry.TicketsPrinted, telemetry.Reboots));
         }
 
         [Fact]
