@@ -43,12 +43,12 @@ namespace Reliance.NET.UI.Models
         }
 
         /// <summary>
-        /// An installed map needs the font module written again when the printer reports no
-        /// usable module: an id or revision of 0 (never written) or 0xFFFF (erased flash).
+        /// An installed map needs the font module written again when the printer's module is not the
+        /// default one that carries the catalogue, or is an older revision of it.
         /// </summary>
         public bool ModuleRequiresUpdate(ushort id, ushort rev)
         {
-            return IsInstalled && (id == 0 || id == ushort.MaxValue || rev == 0 || rev == ushort.MaxValue);
+            return IsInstalled && (id != FontDetailsMap.ModuleId || rev < FontDetailsMap.ModuleRevision);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;

@@ -6,36 +6,28 @@ using ZenvoVo.Reliance.Font;
 namespace Reliance.NET.UI.Models
 {
     /// <summary>
-    /// The codepage grid's rows: every font of the catalogue (FontMap's, with its proof images),
-    /// marked with what the printer reports.
+    /// The codepage grid's rows: every codepage of the catalogue, marked with what the printer
+    /// reports.
     /// </summary>
     public class CodepageListItems : ObservableCollection<CodepageListItem>
     {
-        private static readonly Catalogue Fonts = new Catalogue();
+        private static readonly List<int> CatalogueIds = new FontDetailsMap().Ids.OrderBy(x => x).ToList();
 
         /// <summary>
-        /// Lists every catalogue font again; the installed ones are checked and the current
-        /// default codepage is marked as default.
+        /// Lists every catalogue codepage again (with FontMap's proof images); the installed ones
+        /// are checked and the current default codepage is marked as default.
         /// </summary>
         public void Rebuild(ushort current, List<ushort> installed)
         {
             Clear();
-            foreach (var details in Fonts.All)
+            foreach (var id in CatalogueIds)
             {
-                Add(new CodepageListItem(details)
+                Add(new CodepageListItem(FontMap.GetById((ushort)id))
                 {
-                    IsInstalled = installed.Contains((ushort)details.Id),
-                    IsDefault = details.Id == current
+                    IsInstalled = installed.Contains((ushort)id),
+                    IsDefault = id == current
                 });
             }
-        }
-
-        /// <summary>
-        /// Opens up the catalogue's font table, which FontDetailsMap keeps protected.
-        /// </summary>
-        private sealed class Catalogue : MyFontDetailsMap
-        {
-            public IEnumerable<FontDetails> All => FontDetails.Values.OrderBy(x => x.Id);
         }
     }
 }
