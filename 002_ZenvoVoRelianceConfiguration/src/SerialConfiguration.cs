@@ -1,5 +1,6 @@
 using ZenvoVo.Core;
 using System.Linq;
+using System.Runtime.Serialization;
 
 namespace ZenvoVo.Reliance.Configuration
 {
@@ -16,10 +17,16 @@ namespace ZenvoVo.Reliance.Configuration
         Two = 2,
     }
 
+    /// <summary>
+    /// Flow control; the EnumMember values are the names the program shows.
+    /// </summary>
     public enum SerialHandshake : byte
     {
+        [EnumMember(Value = "None")]
         NONE = 0,
+        [EnumMember(Value = "Xon/Xoff")]
         XON_XOFF = 1,
+        [EnumMember(Value = "RTS/CTS")]
         RTS_CTS = 2,
     }
 

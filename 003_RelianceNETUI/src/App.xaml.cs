@@ -27,10 +27,9 @@ namespace Reliance.NET.UI
         public static string RelianceToolsLogoDirectory { get; } = Path.Combine(RelianceToolsDirectory, "Logos");
 
         /// <summary>
-        /// Address of the update description file that the app update check reads; a user setting,
-        /// so it can be changed in the options window.
+        /// Address of the update description file that the app update check reads.
         /// </summary>
-        public static string AutoUpdateUrl => Settings.Default.AUTO_UPDATE_URL;
+        public static string AutoUpdateUrl => "https://support.example/tools/update.xml";
 
         /// <summary>
         /// Keeps the firmware revision of the last connected printer; every later log line

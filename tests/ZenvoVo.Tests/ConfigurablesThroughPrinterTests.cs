@@ -89,6 +89,7 @@ namespace ZenvoVo.Tests
                 .SetStopBits(SerialStopbits.Two).SetFlowControl(SerialHandshake.XON_XOFF).Build();
             Assert.Equal(config.ToString(), RoundTrip(new Rs232Configurable(config), new Rs232Configurable()).ToString());
 
+            Assert.Equal(new[] { "None", "Xon/Xoff", "RTS/CTS" }, new[] { SerialHandshake.NONE, SerialHandshake.XON_XOFF, SerialHandshake.RTS_CTS }.Select(h => h.GetEnumName()));
             Assert.Equal(0x11, _printer.GetConfigurable(new XonXoffConfigurable()).Xon);
             var codes = RoundTrip(new XonXoffConfigurable { Value = new XonXoffConfiguration { Xon = 0x21, Xoff = 0x23 } }, new XonXoffConfigurable());
             Assert.Equal((0x21, 0x23), (codes.Xon, codes.Xoff));

@@ -82,17 +82,5 @@ namespace Reliance.NET.UI.Properties {
                 this["LOGO_ROOT"] = value;
             }
         }
-        
-        [global::System.Configuration.UserScopedSettingAttribute()]
-        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("https://support.example/tools/update.xml")]
-        public string AUTO_UPDATE_URL {
-            get {
-                return ((string)(this["AUTO_UPDATE_URL"]));
-            }
-            set {
-                this["AUTO_UPDATE_URL"] = value;
-            }
-        }
     }
 }
