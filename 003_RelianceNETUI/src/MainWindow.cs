@@ -864,7 +864,7 @@ namespace Reliance.NET.UI
             // Opening the install path helps us open the log properly.
             try
             {
-                Process.Start(App.RelianceToolsDirectory);
+                Process.Start(new ProcessStartInfo(App.RelianceToolsDirectory) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
@@ -970,7 +970,7 @@ namespace Reliance.NET.UI
 
         private void Menu_OnHelp_Clicked(object sender, EventArgs e)
         {
-            Process.Start("https://support.example/documentation/tools-instructions");
+            Process.Start(new ProcessStartInfo("https://support.example/documentation/tools-instructions") { UseShellExecute = true });
         }
 
         /// <summary>
@@ -1012,18 +1012,18 @@ namespace Reliance.NET.UI
             }
             else
             {
-                Process.Start("https://support.example/support#tools-help");
+                Process.Start(new ProcessStartInfo("https://support.example/support#tools-help") { UseShellExecute = true });
             }
         }
 
         private void Menu_OnBugReport_Clicked(object sender, EventArgs e)
         {
-            Process.Start("https://support.example");
+            Process.Start(new ProcessStartInfo("https://support.example") { UseShellExecute = true });
         }
 
         private void Menu_OnReleaseNotes_Clicked(object sender, EventArgs e)
         {
-            Process.Start("https://support.example");
+            Process.Start(new ProcessStartInfo("https://support.example") { UseShellExecute = true });
         }
 
         private async void Menu_OnSettings_Clicked(object sender, EventArgs e)
@@ -1221,6 +1221,8 @@ namespace Reliance.NET.UI
         private void RegisterStatusBar()
         {
             StatusMenu.PrinterManager = this;
+            // The event loop's first pass ran in OnSourceInitialized, before this manager was set.
+            UpdateConnectionDetails();
         }
 
         private void MetroWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)

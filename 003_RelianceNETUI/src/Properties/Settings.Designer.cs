@@ -42,10 +42,13 @@ namespace Reliance.NET.UI.Properties {
         }
         
         /// <summary>
-        ///   No default: null until RecentFilesControl creates it.
+        ///   Empty by default, so it is not null after Settings.Reset either: RecentFilesControl
+        ///   clears and refills it.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfString xmlns:xsi=\"http://www.w3." +
+            "org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" />")]
         public global::System.Collections.Specialized.StringCollection RECENT_FW_FILES {
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["RECENT_FW_FILES"]));

@@ -121,7 +121,7 @@ namespace Reliance.NET.UI.Views
         {
             try
             {
-                System.Diagnostics.Process.Start("https://vendor.example/products/sentry-security-module");
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://vendor.example/products/sentry-security-module") { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -425,7 +425,7 @@ namespace Reliance.NET.UI.Views
             {
                 // Opens the link with the shell's default handler; a failure is only logged so the
                 // overlay stays usable.
-                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+                Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             }
             catch (Exception ex)
             {
