@@ -42,6 +42,11 @@ namespace Reliance.NET.UI.Views
         }
 
         /// <summary>
+        /// The tab header; without it the Sentry tab is blank.
+        /// </summary>
+        public override string Title => "Sentry";
+
+        /// <summary>
         /// Tells the host to show its refresh button, which calls Refresh for this screen.
         /// </summary>
         public override bool ShowRefreshButton => true;
