@@ -27,9 +27,11 @@ namespace Reliance.NET.UI
         public static string RelianceToolsLogoDirectory { get; } = Path.Combine(RelianceToolsDirectory, "Logos");
 
         /// <summary>
-        /// Address of the update description file that the app update check reads.
+        /// Address (or file path) of the update description file that the app update check reads;
+        /// the environment variable RELIANCE_APP_UPDATE_URL points it elsewhere.
         /// </summary>
-        public static string AutoUpdateUrl => "https://support.example/tools/update.xml";
+        public static string AutoUpdateUrl =>
+            Environment.GetEnvironmentVariable("RELIANCE_APP_UPDATE_URL") ?? "https://support.example/tools/update.xml";
 
         /// <summary>
         /// Keeps the firmware revision of the last connected printer; every later log line

@@ -42,6 +42,7 @@ namespace Reliance.NET.UI
         private UpdaterService _mUpdateService;
         private CLIOptions _mCliOpts;
         private HwndSource _mWindowHandle;
+        private bool _mUpdateCheckSubscribed;
         private readonly object _stateMacLock = new object();
         private readonly object mSync = new object();
 
@@ -914,32 +915,37 @@ namespace Reliance.NET.UI
                 AutoUpdaterDotNET.AutoUpdater.Mandatory = true;
                 // With CheckForUpdateEvent subscribed, AutoUpdater.NET shows no UI of its own, so
                 // this handler shows the update form or the up-to-date message itself.
-                AutoUpdaterDotNET.AutoUpdater.CheckForUpdateEvent += async (args) =>
+                // The handler is added on the first click only, so each check shows one result.
+                if (!_mUpdateCheckSubscribed)
                 {
-                    if (args == null)
+                    _mUpdateCheckSubscribed = true;
+                    AutoUpdaterDotNET.AutoUpdater.CheckForUpdateEvent += async (args) =>
                     {
-                        Log.Info("Received null args from autoupdater check");
-                        return; // Something wrong with the requested update URL
-                    }
+                        if (args == null)
+                        {
+                            Log.Info("Received null args from autoupdater check");
+                            return; // Something wrong with the requested update URL
+                        }
 
-                    if (args.IsUpdateAvailable)
-                    {
-                        Log.Info($"Installed version is older than latest version: {args.InstalledVersion} < {args.CurrentVersion}");
-                        AutoUpdaterDotNET.AutoUpdater.ShowSkipButton = true;
-                        // Mandatory is cleared before the form opens so the skip button can be
-                        // used.
-                        AutoUpdaterDotNET.AutoUpdater.Mandatory = false;
-                        AutoUpdaterDotNET.AutoUpdater.ShowUpdateForm(args);
-                    }
-                    else
-                    {
-                        Log.Info("No update available at this time");
-                        await this.ShowMessageAsync(
-                            Properties.Resources.HELP_UP_TO_DATE, 
-                            Properties.Resources.HELP_UPDATE_LATEST
-                        );
-                    }
-                };
+                        if (args.IsUpdateAvailable)
+                        {
+                            Log.Info($"Installed version is older than latest version: {args.InstalledVersion} < {args.CurrentVersion}");
+                            AutoUpdaterDotNET.AutoUpdater.ShowSkipButton = true;
+                            // Mandatory is cleared before the form opens so the skip button can be
+                            // used.
+                            AutoUpdaterDotNET.AutoUpdater.Mandatory = false;
+                            AutoUpdaterDotNET.AutoUpdater.ShowUpdateForm(args);
+                        }
+                        else
+                        {
+                            Log.Info("No update available at this time");
+                            await this.ShowMessageAsync(
+                                Properties.Resources.HELP_UP_TO_DATE, 
+                                Properties.Resources.HELP_UPDATE_LATEST
+                            );
+                        }
+                    };
+                }
 
                 AutoUpdaterDotNET.AutoUpdater.Start(App.AutoUpdateUrl);
             }
@@ -993,10 +999,10 @@ namespace Reliance.NET.UI
                     ShowProgressBar = true
                 };
 
-                await ChildWindowManager.ShowChildWindowAsync(
+                await Dispatcher.InvokeAsync(async () => await ChildWindowManager.ShowChildWindowAsync(
                     Window.GetWindow(this), 
                     progress, 
-                    ChildWindowManager.OverlayFillBehavior.FullWindow);
+                    ChildWindowManager.OverlayFillBehavior.FullWindow));
 
                 var errorMsg = await VC2015Installer.Run(progress.Monitor);
                 Log.Info($"VC++2015 Installation Success: {string.IsNullOrEmpty(errorMsg)}");

@@ -18,7 +18,7 @@ namespace AutoUpdaterDotNET
         public Version InstalledVersion { get; internal set; }
 
         /// <summary>
-        /// The version the update file offers; null when it could not be read.
+        /// The version the update file offers.
         /// </summary>
         public string CurrentVersion { get; internal set; }
 

@@ -49,14 +49,14 @@ namespace Reliance.NET.UI.ViewModels
 
             ReturnCode result = await printer.EraseExternalFlashAsync();
 
-            // The bar is timed, not driven by the printer. Steps of 1/480 every 25 ms take roughly
-            // 480 steps, about 12 s, matching the erase time logged above. It runs after the erase
-            // returns, whatever its result.
+            // The bar is timed, not driven by the printer. Steps of 100/480 percent every 25 ms
+            // take roughly 480 steps, about 12 s, matching the erase time logged above. It runs
+            // after the erase returns, whatever its result.
             double total = 0;
-            while (total < 1)
+            while (total < 100)
             {
                 await Task.Delay(25);
-                total += 0.0020833333333333333;
+                total += 0.20833333333333333;
                 progress.ReportProgress(total);
             }
 

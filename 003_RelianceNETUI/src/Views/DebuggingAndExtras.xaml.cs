@@ -383,17 +383,17 @@ namespace Reliance.NET.UI.Views
 
             if (Application.Current.MainWindow is MahApps.Metro.Controls.MetroWindow main)
             {
-                await main.ShowChildWindowAsync(progress, ChildWindowManager.OverlayFillBehavior.FullWindow);
+                await Dispatcher.InvokeAsync(async () => await main.ShowChildWindowAsync(progress, ChildWindowManager.OverlayFillBehavior.FullWindow));
             }
 
             double progressBar = 0;
-            while (progressBar < 1)
+            while (progressBar < 100)
             {
                 // Erase takes ~4 seconds
                 await Task.Delay(25);
-                // Each 25 ms tick adds 0.003125, so the bar needs 320 ticks to reach 1. That is at
-                // least 8 seconds plus the scheduling overhead of each Task.Delay.
-                progressBar += 0.003125; // approximation
+                // Each 25 ms tick adds 0.3125 percent, so the bar needs 320 ticks to reach 100.
+                // That is at least 8 seconds plus the scheduling overhead of each Task.Delay.
+                progressBar += 0.3125; // approximation
                 progress.ReportProgress(progressBar);
             }
             progress.Close();

@@ -147,9 +147,9 @@ namespace Reliance.NET.UI.Views
 
       timer.Stop();
 
-      // This message is shown whatever the flash returned; the actual result is only recorded in
-      // telemetry and the log.
-      progress.Message = "Success! Rebooting Reliance...";
+      // Success is shown only when the flash succeeded; the result is also recorded in telemetry
+      // and the log.
+      progress.Message = result == ReturnCode.SUCCESS ? "Success! Rebooting Reliance..." : Properties.Resources.STR_FW_UPDATE_FAIL;
 
       this.TelemetryHandler(result, timer.ElapsedMilliseconds, fileRevision, currentRevlev);
 

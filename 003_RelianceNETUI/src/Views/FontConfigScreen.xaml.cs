@@ -630,10 +630,10 @@ namespace Reliance.NET.UI.Views
                 Message = Properties.Resources.DO_NOT_UNPLUG_PRINTER,
                 ShowProgressBar = true
             };
-            await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(
+            await Dispatcher.InvokeAsync(async () => await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(
                 Window.GetWindow(window),
                 progress,
-                MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
+                MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow));
 
             // These two codepages are reinstalled before the font module during recovery. Only the
             // module install decides the return value.

@@ -203,6 +203,8 @@ namespace Reliance.NET.UI.Views
         public async Task AddLogosFromBasePrintLogos(System.Collections.Generic.IEnumerable<BasePrintLogo> bpls)
         {
             LogoEditors.Clear();
+            // The size checks below start from an empty bank, not from the editors just cleared.
+            RecalculateTotalLogoSize();
             try
             {
                 int index = 0;
@@ -433,6 +435,11 @@ namespace Reliance.NET.UI.Views
            
             Log.Info("Logo write result: {0}", result.GetEnumName());
             Log.Info("Logo update took: {0} seconds", timer.Elapsed.TotalSeconds);
+            // The editors' image files are remembered so the logos come back at the next start.
+            var logoList = new System.Collections.Specialized.StringCollection();
+            logoList.AddRange(LogoEditors.Select(x => x.OriginalLogoPath).Where(x => !string.IsNullOrEmpty(x)).ToArray());
+            Settings.Default.LOGO_LIST = logoList;
+            Settings.Default.Save();
             // Saved whatever the write result, before events are re-enabled.
             PrintManager.Printer.SaveRAMConfig();
             PrintManager.SetEventsEnabled(true);
