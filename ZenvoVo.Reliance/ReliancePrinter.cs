@@ -104,7 +104,8 @@ namespace ZenvoVo.Reliance
         public Task<string> GetUniqueIdAsync() => Task.Run(GetUniqueId);
 
         /// <summary>
-        /// Restarts the printer; settings not saved by SaveRAMConfig are lost.
+        /// Restarts the printer; settings not saved by SaveRAMConfig are lost, but for the Sentry and
+        /// STITO settings, which the printer keeps as soon as they are written.
         /// </summary>
         public ReturnCode Reboot() => ToReturnCode(Send(RelianceCommands.Reboot));
 
@@ -150,7 +151,8 @@ namespace ZenvoVo.Reliance
         public Task<T> GetConfigurableAsync<T>(IConfigurable<T> configurable) => Task.Run(() => GetConfigurable(configurable));
 
         /// <summary>
-        /// Writes a setting's Value into the printer's working settings; SaveRAMConfig keeps it.
+        /// Writes a setting's Value into the printer's working settings; SaveRAMConfig keeps it. The
+        /// printer keeps Sentry and STITO settings at once.
         /// </summary>
         public ReturnCode SetConfigurable<T>(IConfigurable<T> configurable) => ToReturnCode(Send(configurable.Setter));
 

@@ -171,6 +171,8 @@ namespace ReliancePrinterStandIn
                     written.RemoveAt(setting.LengthByteAt);
 
                 _ram[key] = written.ToArray();
+                if (setting.SavedAtOnce)
+                    _saved[key] = _ram[key];
                 return Ack();
             }
 

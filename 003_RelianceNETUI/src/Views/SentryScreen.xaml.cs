@@ -223,8 +223,8 @@ namespace Reliance.NET.UI.Views
             {
                 returnValue = await printer.SetConfigurableAsync(new SentryPayoutConfigurable { Value = truncated });
                 Log.Debug("SetSentryPayoutConfig returned: " + returnValue);
-                // Any failure returns at once; settings written earlier in this call stay in RAM
-                // without the SaveRAMConfig below, and the success dialog is not shown.
+                // Any failure returns at once, before the SaveRAMConfig below; settings written
+                // earlier in this call are kept all the same, and the success dialog is not shown.
                 if (returnValue is not ReturnCode.Success)
                 {
                     var message = $"Failed to write Sentry Payout Configuration: {returnValue}";
