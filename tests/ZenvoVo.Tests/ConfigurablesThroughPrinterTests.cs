@@ -54,6 +54,8 @@ namespace ZenvoVo.Tests
                 new StitoTemplateConfigurable { Value = new StitoTemplateConfiguration { Index = 1 } });
             Assert.True(template.Enabled);
             Assert.Equal("CASHOUT", template.Keyword.Value.TrimEnd((char)0));
+            Assert.Equal(ReturnCode.SUCCESS, _printer.Reboot());
+            Assert.Equal("CASHOUT", _printer.GetConfigurable(new StitoTemplateConfigurable { Value = new StitoTemplateConfiguration { Index = 1 } }).Keyword.Value.TrimEnd((char)0));
 
             var field = RoundTrip(
                 new StitoFieldConfigurable { Value = new StitoFieldConfiguration { TemplateIndex = 1, FieldIndex = 4, Keyword = F("<date-time>") } },
@@ -77,6 +79,11 @@ namespace ZenvoVo.Tests
             var slot = RoundTrip(new Sentry2MultiDuplicateConfigurable { id = 2, Value = new Sentry2MultiDuplicateConfig { DuplicateKeyword = "DUP3" } }, new Sentry2MultiDuplicateConfigurable { id = 2 });
             Assert.Equal(("DUP3", 2), (slot.DuplicateKeyword, slot.id));
             Assert.Equal(string.Empty, _printer.GetConfigurable(new Sentry2MultiDuplicateConfigurable { id = 1 }).DuplicateKeyword);
+
+            // Unpair: Disabled is written without a save, then the printer restarts.
+            Assert.Equal(ReturnCode.SUCCESS, _printer.SetConfigurable(new SentryPayoutConfigurable { Value = new SentryPayoutConfig { Mode = SentryPayoutParsingModes.Disabled } }));
+            Assert.Equal(ReturnCode.SUCCESS, _printer.Reboot());
+            Assert.Equal(SentryPayoutParsingModes.Disabled, _printer.GetConfigurable(new SentryPayoutConfigurable()).Mode);
         }
 
         [Fact]
