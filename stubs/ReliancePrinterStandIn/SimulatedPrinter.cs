@@ -37,6 +37,9 @@ namespace ReliancePrinterStandIn
                     .SetParity(SerialParity.None).SetStopBits(SerialStopbits.One).SetFlowControl(SerialHandshake.NONE).Build().Serialize(),
             };
             _saved[Key(0x82, 0x10)] = new FontConfiguration { FontSize = RelianceFontSizes.CPI11, FontWhich = 'A', CodePage = 437 }.Serialize();
+            // Each bezel is kept under its mode: duty cycle and interval, without the mode byte.
+            foreach (var bezel in BezelConfiguration.GetDefaults())
+                _saved[Key(0x91, 0x08, (byte)bezel.BezelMode)] = bezel.Serialize().Skip(1).ToArray();
             _ram = new Dictionary<string, byte[]>(_saved);
             // A font module of an older revision than the library's default one.
             _fontModule = new ushort[] { 0x0001, 0x0002, (ushort)_moduleCodepages.Count }.Concat(_moduleCodepages).SelectMany(BigEndian).ToArray();
