@@ -24,9 +24,8 @@ namespace ZenvoVo.Reliance.Configuration
 
             l.Add((byte)Index);
             l.Add((byte)(Enabled ? 0x01 : 0x00));
-            // For the date-time placeholder this length still counts the placeholder characters
-            // while only one byte follows.
-            l.AddRange(new byte[] { (byte)Keyword.Value.Length });
+            // The length counts the bytes GetValue writes: one for the date-time placeholder.
+            l.AddRange(new byte[] { (byte)Keyword.GetValue().Length });
             l.AddRange(Keyword.GetValue());
 
             return l.ToArray();

@@ -103,6 +103,8 @@ namespace ZenvoVo.Tests
 
             Assert.Equal(new byte[] { 0xB4, 1 }, template.Getter);
             Assert.Equal(new byte[] { 0xB5, 1, 1, 6 }.Concat(Ascii("TICKET")), template.Setter);
+            template.Value.Keyword.Value = "<date-time>";
+            Assert.Equal(new byte[] { 0xB5, 1, 1, 1, 0x0F }, template.Setter);
             var read = template.ReadGetResponse(Ack(new byte[] { 1 }.Concat(Ascii("TICKET")).ToArray()));
             Assert.True(read.Enabled);
             Assert.Equal("TICKET", read.Keyword.Value);
