@@ -37,6 +37,10 @@ public class DateTimeDialogViewModel : INotifyPropertyChanged
         get => _date;
         set
         {
+            // A date the user picks, rather than one from the selected zone, stops the timer
+            // from overwriting it; choosing a zone again resumes it.
+            _synchronizeDate = _dateSetByTimeZone;
+            _dateSetByTimeZone = false;
             _date = value;
             OnPropertyChanged(nameof(Date));
         }

@@ -38,7 +38,7 @@ namespace Reliance.NET.UI.Controls
             set
             {
                 _title = value;
-                NotifyPropertyChanged(nameof(Title));
+                NotifyPropertyChanged(nameof(WindowTitle));
             }
         }
         public string LabelText
@@ -47,7 +47,7 @@ namespace Reliance.NET.UI.Controls
             set
             {
                 _content = value;
-                NotifyPropertyChanged(nameof(Content));
+                NotifyPropertyChanged(nameof(LabelText));
             }
         }
         public string ActionText

@@ -270,13 +270,13 @@ namespace Reliance.NET.UI.Controls
         private void DitherAlgorithm_Changed(object sender, SelectionChangedEventArgs e)
         {
             Log.Trace("dither changed: {0}", dither.SelectedItem);
-            UpdateLogoByTag();
+            UpdateLogoByTag(invert.IsOn);
         }
 
         private void Level_PreviewMouseUp(object sender, MouseButtonEventArgs e)
         {
             Log.Trace("gray level changed: {0}", Level);
-            UpdateLogoByTag();
+            UpdateLogoByTag(invert.IsOn);
         }
 
         private void Invert_Click(object sender, RoutedEventArgs e)
@@ -452,7 +452,7 @@ namespace Reliance.NET.UI.Controls
                     MessageDialogStyle.Affirmative,
                     _dialoger.Settings);
 
-                UpdateLogoByTag();
+                UpdateLogoByTag(invert.IsOn);
             }
             catch (Exception ex)
             {

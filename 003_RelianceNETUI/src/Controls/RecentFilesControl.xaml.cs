@@ -150,6 +150,7 @@ namespace Reliance.NET.UI.Controls
         public void ClearRecentFiles()
         {
             RecentFiles.Clear();
+            SortAndLimitRecentFiles();
             NotifyPropertyChanged(nameof(RecentFiles));
         }
 
@@ -232,11 +233,11 @@ namespace Reliance.NET.UI.Controls
                 string revLev2 = FirmwareNameParser.ExtractRevlevFromFileName(file.FullPath);
 
                 // If neither name carries a revision, the order falls back to an ordinal,
-                // case-sensitive file-name compare. If only one does, the result is -1.
+                // case-sensitive file-name compare. If only one does, the one without sorts first.
                 if (string.IsNullOrEmpty(revLev1) && string.IsNullOrEmpty(revLev2))
                     return string.Compare(FileName, file.FileName, StringComparison.Ordinal);
                 else if (string.IsNullOrEmpty(revLev1) || string.IsNullOrEmpty(revLev2))
-                    return -1;
+                    return string.IsNullOrEmpty(revLev1) ? -1 : 1;
 
                 var rev1 = ZenvoVo.Reliance.Revlev.From(revLev1);
                 var rev2 = ZenvoVo.Reliance.Revlev.From(revLev2);

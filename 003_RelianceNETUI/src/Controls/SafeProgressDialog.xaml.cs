@@ -88,7 +88,7 @@ namespace Reliance.NET.UI.Controls
 			set
 			{
 				_mTitle = value;
-				NotifyPropertyChanged( nameof(Title) );
+				NotifyPropertyChanged( nameof(WindowTitle) );
 			}
 		}
 

@@ -128,7 +128,7 @@ namespace Reliance.NET.UI.Controls
         /// </summary>
         private void RenderSet(DependencyProperty prop, object value)
         {
-            this.SetValue(prop, value);
+            this.SetCurrentValue(prop, value);
             Render();
         }
 

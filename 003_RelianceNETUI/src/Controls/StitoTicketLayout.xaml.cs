@@ -275,9 +275,7 @@ namespace Reliance.NET.UI.Controls
                 Field8 = newLayout.Field8;
                 SentryKeyword = newLayout.SentryKeyword;
                 TabName = newLayout.TabName;
-                // Enabled is inferred from the keyword rather than read from the template: a
-                // non-empty keyword counts as enabled.
-                LayoutEnabled = SentryKeyword != string.Empty;
+                LayoutEnabled = templateConfig.Enabled;
             });
         }
 

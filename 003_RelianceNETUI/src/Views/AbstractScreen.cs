@@ -143,8 +143,8 @@ namespace Reliance.NET.UI.Views
                     Log.Info("Flash reconnect... backing off");
                 }
 
-                // Blocks the calling thread, and also runs after the last failed ping.
-                System.Threading.Thread.Sleep(backoff);
+                // Yields the calling thread, and also runs after the last failed ping.
+                await Task.Delay(backoff);
                 backoff *= 2;
             }
 

@@ -340,6 +340,13 @@ namespace Reliance.NET.UI.Views
 
         private async Task<ReturnCode> DoProgramSerialNumber()
         {
+            // The placeholder labels are display text, never a serial number to program.
+            if (SerialNumber.Equals(NotSet) || SerialNumber.Equals(InvalidSerialNumber))
+            {
+                Log.Error("No serial number to program");
+                return ReturnCode.INVALID_VALUE;
+            }
+
             Log.Info("Programming serial number: {0}", SerialNumber);
             return await PrintManager.Printer.SetSerialNumberAsync(SerialNumber);
         }

@@ -363,6 +363,8 @@ namespace Reliance.NET.UI.Views
                 = NotchRaw
                 = ArmRaw
                 = PrinterErrors 
+                = ErrorCodes
+                = HeadVoltage
                 = HeadTempC
                 = HeadTempF
                 = None;

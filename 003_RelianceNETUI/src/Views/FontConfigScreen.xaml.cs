@@ -298,12 +298,12 @@ namespace Reliance.NET.UI.Views
                     progress,
                     MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
             });
-            // A missing default returns here without closing the progress dialog opened above; the
-            // overlay stays up while FAILURE is reported to the caller.
+            // A missing default closes the progress dialog opened above and reports FAILURE.
             var userChoice = CodepageMapList.FirstOrDefault(x => x.IsDefault);
             if (userChoice == null)
             {
                 Log.Error("A default font must be selected");
+                progress.Close(null);
                 return ReturnCode.FAILURE;
             }
 

@@ -177,9 +177,8 @@ namespace Reliance.NET.UI.Views
 			if (SettingsList.SelectedIndex < 0)
 				return;
 
-			// Indexes the full AllSettings list, not the bound ItemsSource; when firmware
-			// filtering hides some settings, the two lists need not line up position for position.
-			var selectedItem = PrintSettingItems.AllSettings[SettingsList.SelectedIndex];
+			// The bound list may be filtered by firmware support, so the item is taken from it.
+			var selectedItem = (IPrintSettingItem)SettingsList.SelectedItem;
 
 			AboutBlock.Inlines.Clear();
 

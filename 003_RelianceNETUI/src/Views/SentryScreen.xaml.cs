@@ -333,6 +333,17 @@ namespace Reliance.NET.UI.Views
             //Save RAM Config
             returnValue = await printer.SaveRAMConfigAsync();
             Log.Debug("SaveRAMConfig returned: " + returnValue);
+            if (returnValue is not ReturnCode.Success)
+            {
+                var message = $"Failed to save Sentry Payout Configuration: {returnValue}";
+                await DialogManager.ShowMessageAsync(_dialoger.Parent,
+                    "Error",
+                    message,
+                    MessageDialogStyle.Affirmative,
+                    _dialoger.Settings);
+                Log.Error(message);
+                return AbstractActionResult.Failure;
+            }
 
             // The summary always lists all four lines, including the Sentry 2 lines on firmware
             // without Sentry 2, where those flags stay false and report "same settings".

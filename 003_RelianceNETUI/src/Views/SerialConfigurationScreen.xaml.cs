@@ -203,8 +203,8 @@ namespace Reliance.NET.UI.Views
                 }
 
                 // The same firmware limit as in Refresh: below 1.17.145, flow control is always
-                // written as NONE, whatever was picked.
-                if (printer.Revlev.CompareTo(Revlev.From("1.17.145")) < 0)
+                // written as NONE, whatever was picked; an unknown Revlev keeps the choice.
+                if (printer.Revlev != null && printer.Revlev.CompareTo(Revlev.From("1.17.145")) < 0)
                 {
                     flowControl = SerialHandshake.NONE;
                 }
