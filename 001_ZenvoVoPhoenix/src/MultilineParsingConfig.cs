@@ -102,10 +102,10 @@ namespace ZenvoVo.Phoenix
             // empty string.
             if (this.PreParsingKey != null)
             {
-                for (var i = 0; i < this.PreParsingKey.Length; i++)
+                for (var i = 0; i < this.PreParsingKey.Length && i < preParse.Length; i++)
                 {
-                    // Each char is cut to its low byte; Validate bounds length to 16 and chars to
-                    // at most 128, so the index stays inside the buffer.
+                    // Each char is cut to its low byte; Validate skips the key when pre-parsing
+                    // is off, so the loop itself keeps the index inside the buffer.
                     preParse[i] = (byte)this.PreParsingKey[i];
                 }
             }
@@ -185,7 +185,7 @@ namespace ZenvoVo.Phoenix
             if (!string.IsNullOrEmpty(this.DuplicateKey1))
             {
                 // Enforce 16 byte key length.
-                if (this.DuplicateKey1.Length > 16 || !this.DuplicateKey1.All(c => c <= 128))
+                if (this.DuplicateKey1.Length > 16 || !this.DuplicateKey1.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
@@ -195,7 +195,7 @@ namespace ZenvoVo.Phoenix
             if (!string.IsNullOrEmpty(this.DuplicateKey2))
             {
                 // Enforce 16 byte key length.
-                if (this.DuplicateKey2.Length > 16 || !this.DuplicateKey2.All(c => c <= 128))
+                if (this.DuplicateKey2.Length > 16 || !this.DuplicateKey2.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
@@ -205,7 +205,7 @@ namespace ZenvoVo.Phoenix
             if (!string.IsNullOrEmpty(this.DuplicateKey3))
             {
                 // Enforce 16 byte key length.
-                if (this.DuplicateKey3.Length > 16 || !this.DuplicateKey3.All(c => c <= 128))
+                if (this.DuplicateKey3.Length > 16 || !this.DuplicateKey3.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
@@ -215,7 +215,7 @@ namespace ZenvoVo.Phoenix
             if (!string.IsNullOrEmpty(this.DuplicateKey4))
             {
                 // Enforce 16 byte key length.
-                if (this.DuplicateKey4.Length > 16 || !this.DuplicateKey4.All(c => c <= 128))
+                if (this.DuplicateKey4.Length > 16 || !this.DuplicateKey4.All(c => c < 128))
                 {
                     Log.Error("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
                     throw new ArgumentException("Duplicate keyword must be ASCII characters only and have length between 1 and 16 inclusive.");
@@ -233,9 +233,9 @@ namespace ZenvoVo.Phoenix
             // Check pre-parsing key.
             if (!string.IsNullOrEmpty(this.PreParsingKey) && this.PreParsingKey.Length <= 16)
             {
-                // Reaching here needs a non-empty key of 1 to 16 chars, all at most 128; anything
+                // Reaching here needs a non-empty key of 1 to 16 chars, all below 128; anything
                 // else falls through to the throw.
-                if (this.PreParsingKey.All(c => c <= 128))
+                if (this.PreParsingKey.All(c => c < 128))
                 {
                     return;
                 }
