@@ -37,6 +37,14 @@ namespace Reliance.NET.UI
                 {
                     tvi.Items.Add(MakeItem(xx as JProperty));
                 }
+                else if (xx is JObject element)
+                {
+                    // An object in a list gets a node of its own, numbered by its position.
+                    var item = new TreeViewItem { Header = $"[{tvi.Items.Count}]", IsExpanded = ExpandAll };
+                    foreach (var child in element.Properties())
+                        item.Items.Add(MakeItem(child));
+                    tvi.Items.Add(item);
+                }
                 else
                 {
                     headerName = PreHeaderName?.Invoke(xx.Value<string>()) ?? xx.Value<string>();
