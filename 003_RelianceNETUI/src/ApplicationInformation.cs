@@ -72,8 +72,8 @@ namespace Reliance.NET.UI
 
             DateTime date = new(1970, 1, 1, 0, 0, 0);
             date = date.AddSeconds(secondsSince1970);
-            // Only whole hours of the local offset are added, so a +05:30 zone adds 5 hours.
-            date = date.AddHours(TimeZone.CurrentTimeZone.GetUtcOffset(date).Hours);
+            // The whole local offset is added, so a +05:30 zone adds 5 hours 30 minutes.
+            date = date.Add(TimeZone.CurrentTimeZone.GetUtcOffset(date));
             return date;
         }
 

@@ -213,6 +213,7 @@ public class DateTimeDialogViewModel : INotifyPropertyChanged
     /// </summary>
     private void Ok()
     {
+        _timer.Stop();
         if (Date != null)
         {
             // The result has minute precision and no seconds. A null Date falls back to UTC now,
@@ -230,6 +231,7 @@ public class DateTimeDialogViewModel : INotifyPropertyChanged
     /// </summary>
     private void Cancel()
     {
+        _timer.Stop();
         // A null result tells the awaiting caller the dialog was cancelled. Only one of Ok or
         // Cancel can complete the task, because a second SetResult throws.
         _tcs.SetResult(null);

@@ -364,8 +364,10 @@ namespace Reliance.NET.UI
             }
 
             // The dialog's action callback runs asynchronously. This event holds the method until
-            // SetSerialNumberAsync has finished and serialNumberResult holds its code.
+            // SetSerialNumberAsync has finished and serialNumberResult holds its code. A dialog
+            // closed without saving leaves saving false and the result COMMAND_ERROR.
             var endEvent = new AutoResetEvent(false);
+            var saving = false;
             var serialNumberResult = ReturnCode.COMMAND_ERROR;
             await ChildWindowManager.ShowChildWindowAsync(
                 Window.GetWindow(this), 
@@ -379,6 +381,7 @@ namespace Reliance.NET.UI
                     InputBoxString = sn,
                     HandleActionClick = async (s) =>
                     {
+                        saving = true;
                         serialNumberResult = await printer.SetSerialNumberAsync(s);
                         endEvent.Set();
                     },
@@ -386,7 +389,8 @@ namespace Reliance.NET.UI
                 },
                 ChildWindowManager.OverlayFillBehavior.FullWindow); 
 
-            await endEvent.WaitOneAsync();
+            if (saving)
+                await endEvent.WaitOneAsync();
             return serialNumberResult;
         }
         
@@ -437,10 +441,14 @@ namespace Reliance.NET.UI
                 {
                     ConnectionState = ConnectionStates.Connected;
                 }
+                else
+                {
+                    ConnectionState = ConnectionStates.Disconnected;
+                }
 
                 // Screens and status are refreshed on every pass with a non-null Printer, whether
                 // or not it came up connected.
-                TabView.RefreshCurrent();
+                _ = TabView.RefreshCurrent();
                 UpdateConnectionDetails();
 
                 TabView.FilterUsableScreens(Printer.Revlev);

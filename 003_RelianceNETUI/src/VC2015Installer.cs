@@ -48,6 +48,9 @@ namespace Reliance.NET.UI
                     };
                     wc.DownloadFileCompleted += (sender, args) =>
                     {
+                        // A failed or cancelled download is reported by the awaited task below.
+                        if (args.Error != null || args.Cancelled)
+                            return;
                         try
                         {
                             progressMonitor.ReportMessage("Download Complete. Installing...");
@@ -55,7 +58,7 @@ namespace Reliance.NET.UI
 
                             ProcessStartInfo info = new ProcessStartInfo();
                             info.FileName = installer;
-                            Process process = Process.Start(info);
+                            using Process process = Process.Start(info);
                             process?.WaitForExit(15000); //waits a maximum of 15 seconds
 
                             return;

@@ -101,10 +101,11 @@ namespace Reliance.NET.UI
                     var driverQuery = new SelectQuery("Win32_PrinterDriver");
                     driverQuery.SelectedProperties = new StringCollection { "Name", "DriverPath" };
                     driverQuery.Condition = "Name LIKE 'Reliance%'";
-                    var driverSearcher = new ManagementObjectSearcher(driverQuery);
+                    using var driverSearcher = new ManagementObjectSearcher(driverQuery);
+                    using var drivers = driverSearcher.Get();
                     // Only the first matching driver that has a DriverPath is used; if none match,
                     // the version stays empty.
-                    foreach (ManagementBaseObject driver in driverSearcher.Get())
+                    foreach (ManagementBaseObject driver in drivers)
                     {
                         var driverPath = driver.Properties["DriverPath"];
                         if (driverPath.Value == null) continue;
@@ -120,8 +121,9 @@ namespace Reliance.NET.UI
                     var pnpQuery = new SelectQuery("Win32_PnPSignedDriver");
                     pnpQuery.SelectedProperties = new StringCollection { "DriverVersion", "Description" };
                     pnpQuery.Condition = "DeviceClass = 'PORTS'";
-                    var pnpSearcher = new ManagementObjectSearcher(pnpQuery);
-                    foreach (ManagementBaseObject device in pnpSearcher.Get())
+                    using var pnpSearcher = new ManagementObjectSearcher(pnpQuery);
+                    using var devices = pnpSearcher.Get();
+                    foreach (ManagementBaseObject device in devices)
                     {
                         var desc = device.Properties["Description"];
                         // The Description text must contain the vendor string with exact case;

@@ -344,8 +344,9 @@ namespace Reliance.NET.UI.Controls
 
         /// <summary>
         /// The dither choice and level are read on the UI thread, because the worker task cannot
-        /// touch the controls. The catch only covers this setup and the task start. Work inside the
-        /// task runs after this method has returned.
+        /// touch the controls. The catch only covers this setup and the task start; a failure
+        /// inside the task, which runs after this method has returned, is logged by its
+        /// continuation.
         /// </summary>
         private void UpdateLogoByTag(bool doInvert = false)
         {
@@ -401,7 +402,8 @@ namespace Reliance.NET.UI.Controls
                     {
                         ReceiveNewImage(bytes);
                     });
-                });
+                }).ContinueWith(t => Log.Error("Failed to load logo: {0}", t.Exception?.GetBaseException().Message),
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {

@@ -245,9 +245,9 @@ namespace Reliance.NET.UI.Controls
             }
             catch (Exception)
             {
-                // Any failure while reading or parsing a revision gives -1 instead of throwing out
-                // of the sort.
-                return -1;
+                // Any failure while reading or parsing a revision falls back to the file-name
+                // compare instead of throwing out of the sort.
+                return string.Compare(FileName, file.FileName, StringComparison.Ordinal);
             }
         }
 

@@ -267,9 +267,8 @@ namespace Reliance.NET.UI.Controls
 
 			OnFlashMessage += (sender, args) =>
 			{
-				// args.Message is passed as a composite format string with no arguments, so any
-				// brace in it is parsed as a placeholder.
-				_mParent.ReportMessage( args.Message );
+				// args.Message is passed as an argument, so a brace in it is shown as written.
+				_mParent.ReportMessage( "{0}", args.Message );
 			};
 			
 		}

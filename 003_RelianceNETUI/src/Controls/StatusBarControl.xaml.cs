@@ -91,7 +91,7 @@ namespace Reliance.NET.UI.Controls
             {
                 if (Printer == null) return string.Empty;
                 // In bootloader mode no serial number is shown.
-                if (Printer.BootId.Equals("Bootloader"))
+                if ("Bootloader".Equals(Printer.BootId))
                     return string.Empty;
                 return string.Format(Properties.Resources.FMT_SN_NUM, Printer.SerialNumber);
             }

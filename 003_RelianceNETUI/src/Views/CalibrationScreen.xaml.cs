@@ -150,6 +150,7 @@ namespace Reliance.NET.UI.Views
                 IsIndeterminate = true,
                 CloseByEscape = true
             };
+            await Dispatcher.InvokeAsync(async () => await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress, MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow));
 
             // give the printer 30 seconds to come back alive
             DateTime start = DateTime.Now;

@@ -197,8 +197,7 @@ namespace Reliance.NET.UI.Views
                 InputBoxString = PCBRevision,
                 HandleActionClick = (string s) =>
                 {
-                    // The comparison uses the padded, upper-case form, so "a" is checked as "A0".
-                    // The raw input s is what gets stored.
+                    // The padded, upper-case form is compared and stored, so "a" becomes "A0".
                     string pcbCode = s.PadRight(2, '0').ToUpper();
                     if (PCBRevision.Equals(pcbCode))
                     {
@@ -206,7 +205,7 @@ namespace Reliance.NET.UI.Views
                     }
                     // The icon is set to Unknown to mark an edit that exists only on screen until
                     // Save All writes it.
-                    PCBRevision = s;
+                    PCBRevision = pcbCode;
                     SetIconState(statusPCBRev, ActionReturnCodes.Unknown);
                 },
                 Rule = new ASCIINByteString() { Min = 2, Max = 2 }
@@ -380,9 +379,9 @@ namespace Reliance.NET.UI.Views
                 return;
             }
 
-            // The erase is awaited before the dialog is created, so the result is already known
-            // here. The dialog and bar that follow only pace the user before the outcome is shown.
-            ReturnCode result = await PrintManager.Printer.EraseExternalFlashAsync();
+            // The erase starts here and runs while the dialog and bar that follow pace the user;
+            // its result is awaited before the dialog closes.
+            Task<ReturnCode> erase = PrintManager.Printer.EraseExternalFlashAsync();
             SafeProgressDialog progress = new SafeProgressDialog();
             progress.Title = "Erasing";
             progress.Message = "Do not unplug the printer";
@@ -403,8 +402,9 @@ namespace Reliance.NET.UI.Views
                 progressBar += 0.3125; // approximation
                 progress.ReportProgress(progressBar);
             }
+            ReturnCode result = await erase;
             progress.Close();
-            // The message reflects the erase result captured above, not the progress loop.
+            // The message reflects the erase result, not the progress loop.
             StartMessageAnimation(result == ReturnCode.OKAY, "Erased Okay", "Erase Failed");
         }
 

@@ -478,9 +478,9 @@ namespace Reliance.NET.UI.Views
             {
                 IsMonitorRunning = false;
                 RunningMessage = string.Empty;
-                // Change(-1, -1) stops further callbacks, but a poll already in flight can still
-                // finish and set Status after the monitor is shown as stopped.
-                _mStatusPoll.Change(-1, -1);
+                // Dispose stops further callbacks, but a poll already in flight can still finish
+                // and set Status after the monitor is shown as stopped.
+                _mStatusPoll.Dispose();
                 _mStatusPoll = null;
 
                 Log.Info("Stopped polling diagnostic device info");

@@ -86,7 +86,7 @@ namespace Reliance.NET.UI.Views
             set
             {
                 _percentStorageUsed = value;
-                IsStorageExceeded = value >= 100;
+                IsStorageExceeded = value > 100;
                 NotifyPropertyChanged("PercentStorageUsed");
             }
         }
@@ -275,7 +275,7 @@ namespace Reliance.NET.UI.Views
             // The label truncates toward zero, so 127.9 KB reads "127/128" while the bar is
             // already past 99%.
             SizeInKb = string.Format("{0}/{1}", (int)KBUsedForLogos, TotalBankSizeKb);
-            // The percent setter also sets IsStorageExceeded at 100% or more, which turns the bar
+            // The percent setter also sets IsStorageExceeded above 100%, which turns the bar
             // red and blocks new logos and writes.
             PercentStorageUsed = 100 * (KBUsedForLogos / TotalBankSizeKb);
         }
@@ -373,6 +373,7 @@ namespace Reliance.NET.UI.Views
             {
                 Log.Error(ex.Message);
                 Log.Error(ex.StackTrace);
+                progress.Close();
                 await DialogManager.ShowMessageAsync(metroWindow, "There was an error when attempting to load logos...", ex.Message);
                 return AbstractActionResult.Failure;
             }
@@ -410,7 +411,7 @@ namespace Reliance.NET.UI.Views
             {
                 var performanceTracker = new PerformanceTracker("LogoDimension", printer.SerialNumber);
                 performanceTracker.AddMetric("WidthDots", dimension.WidthDots);
-                performanceTracker.AddMetric("Height", dimension.WidthDots);
+                performanceTracker.AddMetric("Height", dimension.Height);
             }
             
             

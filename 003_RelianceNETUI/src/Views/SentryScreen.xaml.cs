@@ -143,6 +143,7 @@ namespace Reliance.NET.UI.Views
                 _viewModel.UpdateSentry2PreSentryConfiguration(pre_sentry);
                 _viewModel.UpdateSentry2DuplicateConfiguration(sentry2dup);
                 _viewModel.UpdateSentry2DuplicateWrapperConfiguration(sentry2MultiDuplicateConfigWrapper);
+                SentryGrid.RowDefinitions[0].Height = GridLength.Auto;
 
             }
             else
@@ -158,6 +159,7 @@ namespace Reliance.NET.UI.Views
                 var rtcEnabled = printer.GetConfigurable(new SentryTimestampEnabledConfigurable());
                 Log.Debug("SentryTimestampConfig: " + rtcEnabled);
                 _viewModel.UpdateTimestampEnabled(rtcEnabled);
+                SentryGrid.RowDefinitions[1].Height = GridLength.Auto;
             }
             else
             {
@@ -219,7 +221,7 @@ namespace Reliance.NET.UI.Views
             // Comparison is by ToString on both sides; every field the string form includes takes
             // part, and fields it leaves out never trigger a write.
             if (truncated.ToString() != printer
-                .GetConfigurable(new SentryPayoutConfigurable()).ToString())
+                .GetConfigurable(new SentryPayoutConfigurable())?.ToString())
             {
                 returnValue = await printer.SetConfigurableAsync(new SentryPayoutConfigurable { Value = truncated });
                 Log.Debug("SetSentryPayoutConfig returned: " + returnValue);

@@ -252,11 +252,19 @@ namespace Reliance.NET.UI.Views
                         Log.Warn("Cannot use matching xon xoff code. Reverting to defaults");
                         xonxoff = XonXoffConfiguration.Default;
                     }
-                    printer.SetConfigurable<XonXoffConfiguration>(
+                    rc = printer.SetConfigurable<XonXoffConfiguration>(
                         new XonXoffConfigurable()
                         {
                             Value = xonxoff
                         });
+                    if (rc != ReturnCode.Success)
+                    {
+                        await DialogManager.ShowMessageAsync(metroWindow,
+                            Properties.Resources.STR_ERROR,
+                            Properties.Resources.FAILED_TO_SEND_SERIAL_CONFIG,
+                            MessageDialogStyle.Affirmative, null);
+                        return AbstractActionResult.Failure;
+                    }
                 }
 
                 // The settings sent above are only saved to the printer once this call succeeds.
@@ -297,6 +305,10 @@ namespace Reliance.NET.UI.Views
             catch (Exception ex)
             {
                 Log.Error("!!!Error settings configuration: {0}\n", ex.Message);
+                await DialogManager.ShowMessageAsync(metroWindow,
+                    Properties.Resources.STR_ERROR,
+                    Properties.Resources.FAILED_TO_SEND_SERIAL_CONFIG,
+                    MessageDialogStyle.Affirmative, null);
             }
 
             return result;

@@ -41,16 +41,16 @@ namespace Reliance.NET.UI.Views
 			get => _enableParsing;
 			set
 			{
-				// The first layout is switched on whenever true is assigned, even if parsing was
-				// already on, so enabling parsing never leaves every template off.
+				// The first layout is switched on whenever true is assigned while every layout is
+				// off, so enabling parsing never leaves every template off.
 				SetField(ref _enableParsing, value);
 				
 				// When enabled, ensure the first ticket layout is also enabled
-				if (value)
+				if (value && !StitoTicketLayouts.Any(x => x.LayoutEnabled))
 				{
 					// Relies on the constructor having created the layouts; index 0 must exist
 					// before this setter runs.
-					StitoTicketLayouts[0].IsEnabled = true;
+					StitoTicketLayouts[0].LayoutEnabled = true;
 				}
 			}
 		}

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -108,11 +109,11 @@ namespace Reliance.NET.UI.Views
         /// Calibrator access without technician access makes a screen read-only if it allows that.
         /// Every other case clears the flag, so it is reset on each refresh.
         /// </summary>
-        public void RefreshCurrent()
+        public async Task RefreshCurrent()
         {
             if (SelectedScreen == null) { return; }
 
-            SelectedScreen.Refresh(PrinterManager.Printer);
+            await SelectedScreen.Refresh(PrinterManager.Printer);
 
             if (Screens.Where(x => x.CanBeReadonly).ToList().Contains(SelectedScreen) && AccessMode.HasFlag(ZenvoVo.Dongle.ToolsModes.ModeCalibrator) && !AccessMode.HasFlag(ZenvoVo.Dongle.ToolsModes.ModeTechnician))
             {
@@ -153,7 +154,7 @@ namespace Reliance.NET.UI.Views
                 try
                 {
                     SelectedScreen = tabSelected;
-                    RefreshCurrent();
+                    await RefreshCurrent();
                 }
                 catch (Exception ex)
                 {
@@ -175,7 +176,14 @@ namespace Reliance.NET.UI.Views
             if (thisButton == null) { return; }
             this.btnApply.IsEnabled = false;
             AbstractScreen screen = SelectedScreen;
-            if (screen != null) { await screen.ApplyVisibleSettings(this.PrinterManager.Printer); }
+            try
+            {
+                if (screen != null) { await screen.ApplyVisibleSettings(this.PrinterManager.Printer); }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("!!!Failed to apply settings: {0}", ex.Message);
+            }
             this.btnApply.IsEnabled = true;
         }
 
@@ -185,7 +193,14 @@ namespace Reliance.NET.UI.Views
             if (thisButton == null) { return; }
             this.btnRefresh.IsEnabled = false;
             AbstractScreen screen = SelectedScreen;
-            if (screen != null) { await screen.Refresh(this.PrinterManager.Printer); }
+            try
+            {
+                if (screen != null) { await screen.Refresh(this.PrinterManager.Printer); }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("!!!Failed to refresh screen: {0}", ex.Message);
+            }
             this.btnRefresh.IsEnabled = true;
         }
 
@@ -195,7 +210,14 @@ namespace Reliance.NET.UI.Views
             if (thisButton == null) { return; }
             this.btnRead.IsEnabled = false;
             AbstractScreen screen = SelectedScreen;
-            if (screen != null) { await screen.ReadSettings(this.PrinterManager.Printer); }
+            try
+            {
+                if (screen != null) { await screen.ReadSettings(this.PrinterManager.Printer); }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("!!!Failed to read settings: {0}", ex.Message);
+            }
             this.btnRead.IsEnabled = true;
         }
 
@@ -205,7 +227,14 @@ namespace Reliance.NET.UI.Views
             if (thisButton == null) { return; }
             this.btnDefaults.IsEnabled = false;
             AbstractScreen screen = SelectedScreen;
-            if (screen != null) { await screen.ApplyDefaultSettings(this.PrinterManager.Printer); }
+            try
+            {
+                if (screen != null) { await screen.ApplyDefaultSettings(this.PrinterManager.Printer); }
+            }
+            catch (Exception ex)
+            {
+                Log.Error("!!!Failed to apply default settings: {0}", ex.Message);
+            }
             this.btnDefaults.IsEnabled = true;
         }
 
