@@ -110,19 +110,19 @@ namespace ZenvoVo.Phoenix
                 }
             }
 
-            var parseKey = new byte[16];
+            var duplicateKey = new byte[16];
 
             if (this.DuplicateKey1 != null)
             {
                 for (var i = 0; i < this.DuplicateKey1.Length; i++)
                 {
-                    parseKey[i] = (byte)this.DuplicateKey1[i];
+                    duplicateKey[i] = (byte)this.DuplicateKey1[i];
                 }
             }
 
             // Layout is 1 flag byte, 16 pre-parse bytes, 16 duplicate bytes: 33 bytes, which
             // matches the minimum length the parser accepts.
-            return new byte[] { (byte)(this.PreParsingEnabled ? 0x01 : 0x00) }.Concat(preParse).Concat(parseKey);
+            return new byte[] { (byte)(this.PreParsingEnabled ? 0x01 : 0x00) }.Concat(preParse).Concat(duplicateKey);
         }
 
         /// <summary>
@@ -137,40 +137,40 @@ namespace ZenvoVo.Phoenix
 
             if (this.DuplicateKey2 != null)
             {
-                var dupeUintEntry = this.DuplicateKey2.ToByteArray(Format.ByteConversionTypes.CType);
+                var duplicateKeyBytes = this.DuplicateKey2.ToByteArray(Format.ByteConversionTypes.CType);
                 // The length check is on the converted bytes, not the string, so it can still fail
                 // after Validate passed on character count.
-                if (dupeUintEntry.Length > 16)
+                if (duplicateKeyBytes.Length > 16)
                 {
                     Log.Error($"{nameof(this.DuplicateKey2)} must be 16 characters or less.");
                     throw new ArgumentException($"{nameof(this.DuplicateKey2)} must be 16 characters or less.");
                 }
 
-                dupeUintEntry.CopyTo(buffer, 0);
+                duplicateKeyBytes.CopyTo(buffer, 0);
             }
 
             if (this.DuplicateKey3 != null)
             {
-                var dupeUintEntry = this.DuplicateKey3.ToByteArray(Format.ByteConversionTypes.CType);
-                if (dupeUintEntry.Length > 16)
+                var duplicateKeyBytes = this.DuplicateKey3.ToByteArray(Format.ByteConversionTypes.CType);
+                if (duplicateKeyBytes.Length > 16)
                 {
                     Log.Error($"{nameof(this.DuplicateKey3)} must be 16 characters or less.");
                     throw new ArgumentException($"{nameof(this.DuplicateKey3)} must be 16 characters or less.");
                 }
 
-                dupeUintEntry.CopyTo(buffer, 16);
+                duplicateKeyBytes.CopyTo(buffer, 16);
             }
 
             if (this.DuplicateKey4 != null)
             {
-                var dupeUintEntry = this.DuplicateKey4.ToByteArray(Format.ByteConversionTypes.CType);
-                if (dupeUintEntry.Length > 16)
+                var duplicateKeyBytes = this.DuplicateKey4.ToByteArray(Format.ByteConversionTypes.CType);
+                if (duplicateKeyBytes.Length > 16)
                 {
                     Log.Error($"{nameof(this.DuplicateKey4)} must be 16 characters or less.");
                     throw new ArgumentException($"{nameof(this.DuplicateKey4)} must be 16 characters or less.");
                 }
 
-                dupeUintEntry.CopyTo(buffer, 32);
+                duplicateKeyBytes.CopyTo(buffer, 32);
             }
 
             return buffer;
@@ -262,24 +262,24 @@ namespace ZenvoVo.Phoenix
             var preparseKeyBytes = data.Slice(1, 16);
             // Trailing zero padding from the fixed 16-byte field is removed, so an all-zero field
             // becomes an empty string.
-            var label1Keyword = preparseKeyBytes.ByteArrayToASCIIString().Trim('\0');
+            var preParsingKey = preparseKeyBytes.ByteArrayToASCIIString().Trim('\0');
 
             // Decode the duplicate keyword string
-            var dupeUintEntry = data.Slice(17, 16);
-            var dupeUintStr = dupeUintEntry.ByteArrayToASCIIString().Trim('\0');
+            var duplicateKeyBytes = data.Slice(17, 16);
+            var duplicateKey1 = duplicateKeyBytes.ByteArrayToASCIIString().Trim('\0');
 
             // Check if there is extended data. If not, just return the structure.
             if (data.Length < 81)
             {
                 // A 33 to 80 byte response carries no extended slots; keys 2-4 stay null.
-                return new MultilineParsingConfig(preparse, label1Keyword, dupeUintStr);
+                return new MultilineParsingConfig(preparse, preParsingKey, duplicateKey1);
             }
 
             // Slice and parse the extended data from the returned response.
             var extendedData = data.Slice(33, 48);
             // With 81 or more bytes, 33 + 48 holds the three extended slots; bytes past 81 are
             // ignored.
-            return ParseDupes(preparse, label1Keyword, dupeUintStr, extendedData);
+            return ParseDupes(preparse, preParsingKey, duplicateKey1, extendedData);
         }
 
         /// <summary>
@@ -297,13 +297,13 @@ namespace ZenvoVo.Phoenix
                 return null;
             }
 
-            var key1 = data.Slice(0, 16).ByteArrayToASCIIString().Trim('\0');
-            var key2 = data.Slice(16, 16).ByteArrayToASCIIString().Trim('\0');
-            var key3 = data.Slice(32, 16).ByteArrayToASCIIString().Trim('\0');
+            var duplicateKey2 = data.Slice(0, 16).ByteArrayToASCIIString().Trim('\0');
+            var duplicateKey3 = data.Slice(16, 16).ByteArrayToASCIIString().Trim('\0');
+            var duplicateKey4 = data.Slice(32, 16).ByteArrayToASCIIString().Trim('\0');
 
             // The constructor revalidates, so a printer response with an invalid keyword throws
             // rather than returning null.
-            return new MultilineParsingConfig(preparse, parseKey, duplicateKey, key1, key2, key3);
+            return new MultilineParsingConfig(preparse, parseKey, duplicateKey, duplicateKey2, duplicateKey3, duplicateKey4);
         }
     }
 }
