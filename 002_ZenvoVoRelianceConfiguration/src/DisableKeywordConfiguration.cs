@@ -1,6 +1,5 @@
 using ZenvoVo.Core;
 using System.Collections.Generic;
-using System.IO;
 
 namespace ZenvoVo.Reliance.Configuration
 {
@@ -18,16 +17,16 @@ namespace ZenvoVo.Reliance.Configuration
 
         public byte[] Serialize()
         {
-            var l = new List<byte>();
+            var bytes = new List<byte>();
 
             // Wire layout is index byte, length byte, then keyword bytes; index and length are
             // truncated to one byte, so values above 255 wrap.
-            l.Add((byte)Index);
+            bytes.Add((byte)Index);
             // Throws if Keyword is null, even though KeywordLength tolerates null.
-            l.AddRange(new byte[] { (byte)Keyword.Value.Length });
-            l.AddRange(Keyword.GetValue());
+            bytes.Add((byte)Keyword.Value.Length);
+            bytes.AddRange(Keyword.GetValue());
 
-            return l.ToArray();
+            return bytes.ToArray();
         }
 
         internal class DisableKeywordsConfigurationParser : BaseModelParser<DisableKeywordConfiguration>
@@ -37,16 +36,10 @@ namespace ZenvoVo.Reliance.Configuration
                 if (data is null)
                     return null;
 
-                var ret = new DisableKeywordConfiguration();
-
-                using (var stream = new MemoryStream(data))
-                using (var reader = new BinaryReader(stream))
-                    ret = new DisableKeywordConfiguration
-                    {
-                        Keyword = new Field { Value = data.ByteArrayToASCIIString().Trim('\0') }
-                    };
-
-                return ret;
+                return new DisableKeywordConfiguration
+                {
+                    Keyword = new Field { Value = data.ByteArrayToASCIIString().Trim('\0') }
+                };
             }
         }
     }

@@ -29,7 +29,7 @@ namespace ZenvoVo.Reliance.Configuration
             return RawData;
         }
 
-        public void Sanatize()
+        public void Sanitize()
         {
             // Keeps only printable ASCII (0x20-0x7E), so control bytes and NULs are dropped.
             RawData = RawData.Where(b => b >= 0x20 && b <= 0x7E).ToArray();

@@ -11,14 +11,14 @@ namespace ZenvoVo.Reliance.Configuration
 
         public byte[] Serialize()
         {
-            var l = new List<byte>();
+            var bytes = new List<byte>();
 
             // Two flag bytes in fixed order: parsing enabled, then case sensitivity; the parser
             // reads them back in the same order.
-            l.Add((byte)(EnableParsing ? 0x01 : 0x00));
-            l.Add((byte)(CaseSensitive ? 0x01 : 0x00));
+            bytes.Add((byte)(EnableParsing ? 0x01 : 0x00));
+            bytes.Add((byte)(CaseSensitive ? 0x01 : 0x00));
 
-            return l.ToArray();
+            return bytes.ToArray();
         }
 
         internal class GlobalStitoParser : BaseModelParser<GlobalStitoSettings>
@@ -28,7 +28,7 @@ namespace ZenvoVo.Reliance.Configuration
                 if (data is null)
                     return null;
 
-                var ret = new GlobalStitoSettings();
+                GlobalStitoSettings ret;
 
                 using (var stream = new MemoryStream(data))
                 using (var reader = new BinaryReader(stream))

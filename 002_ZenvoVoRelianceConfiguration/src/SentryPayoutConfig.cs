@@ -33,10 +33,10 @@ namespace ZenvoVo.Reliance.Configuration
         public byte[] Serialize()
         {
             // Four setting bytes, then the keyword's ASCII bytes to the end.
-            var l = new List<byte> { (byte)Mode, (byte)(CaseSensitive ? 0x01 : 0x00), LineNumberToParseOn, NumberOfOccurrencesToSkip };
-            l.AddRange(new Field { Value = Keyword ?? string.Empty }.RawData);
+            var bytes = new List<byte> { (byte)Mode, (byte)(CaseSensitive ? 0x01 : 0x00), LineNumberToParseOn, NumberOfOccurrencesToSkip };
+            bytes.AddRange(new Field { Value = Keyword ?? string.Empty }.RawData);
 
-            return l.ToArray();
+            return bytes.ToArray();
         }
 
         public override string ToString()

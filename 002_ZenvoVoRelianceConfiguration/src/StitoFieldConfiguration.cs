@@ -1,6 +1,5 @@
 using ZenvoVo.Core;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 
 namespace ZenvoVo.Reliance.Configuration
@@ -18,16 +17,16 @@ namespace ZenvoVo.Reliance.Configuration
 
         public byte[] Serialize()
         {
-            var l = new List<byte>();
+            var bytes = new List<byte>();
 
-            l.Add((byte)TemplateIndex);
-            l.Add((byte)FieldIndex);
+            bytes.Add((byte)TemplateIndex);
+            bytes.Add((byte)FieldIndex);
             // The date-time placeholder is sent with length 1 to match the single 0x0F byte that
             // GetValue writes; any other keyword sends its character count.
-            l.AddRange(new byte[] { (byte)(Keyword.Value == "<date-time>" ? 0x1 : Keyword.Value.Length) });
-            l.AddRange(Keyword.GetValue());
+            bytes.Add((byte)(Keyword.Value == "<date-time>" ? 0x1 : Keyword.Value.Length));
+            bytes.AddRange(Keyword.GetValue());
 
-            return l.ToArray();
+            return bytes.ToArray();
         }
 
         internal class StitoFieldConfigurationParser : BaseModelParser<StitoFieldConfiguration>
@@ -37,16 +36,10 @@ namespace ZenvoVo.Reliance.Configuration
                 if (data is null)
                     return null;
 
-                var ret = new StitoFieldConfiguration();
-
-                using (var stream = new MemoryStream(data))
-                using (var reader = new BinaryReader(stream))
-                    ret = new StitoFieldConfiguration
-                    {
-                        Keyword = new Field { Value = data.ByteArrayToASCIIString().Trim('\0').Trim().Contains('\u000F') ? "<date-time>" : data.ByteArrayToASCIIString().Trim('\0').Trim() }
-                    };
-
-                return ret;
+                return new StitoFieldConfiguration
+                {
+                    Keyword = new Field { Value = data.ByteArrayToASCIIString().Trim('\0').Trim().Contains('\u000F') ? "<date-time>" : data.ByteArrayToASCIIString().Trim('\0').Trim() }
+                };
             }
         }
     }

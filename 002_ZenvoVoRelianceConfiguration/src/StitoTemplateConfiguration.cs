@@ -16,19 +16,19 @@ namespace ZenvoVo.Reliance.Configuration
 
         public byte[] Serialize()
         {
-            var l = new List<byte>();
+            var bytes = new List<byte>();
 
             // Sanitizing before measuring keeps the length byte equal to the bytes actually
             // written.
-            Keyword.Sanatize();
+            Keyword.Sanitize();
 
-            l.Add((byte)Index);
-            l.Add((byte)(Enabled ? 0x01 : 0x00));
+            bytes.Add((byte)Index);
+            bytes.Add((byte)(Enabled ? 0x01 : 0x00));
             // The length counts the bytes GetValue writes: one for the date-time placeholder.
-            l.AddRange(new byte[] { (byte)Keyword.GetValue().Length });
-            l.AddRange(Keyword.GetValue());
+            bytes.Add((byte)Keyword.GetValue().Length);
+            bytes.AddRange(Keyword.GetValue());
 
-            return l.ToArray();
+            return bytes.ToArray();
         }
 
         internal class StitoTemplateConfigurationParser : BaseModelParser<StitoTemplateConfiguration>
@@ -38,7 +38,7 @@ namespace ZenvoVo.Reliance.Configuration
                 if (data is null)
                     return null;
 
-                var ret = new StitoTemplateConfiguration();
+                StitoTemplateConfiguration ret;
 
                 using (var stream = new MemoryStream(data))
                 using (var reader = new BinaryReader(stream))

@@ -112,11 +112,11 @@ namespace ZenvoVo.Tests
         }
 
         [Fact]
-        public void FieldSanatizeKeepsPrintableAscii()
+        public void FieldSanitizeKeepsPrintableAscii()
         {
             var field = new Field { RawData = new byte[] { 0x00, 0x41, 0x1F, 0x7E, 0x7F, 0x20 } };
 
-            field.Sanatize();
+            field.Sanitize();
 
             Assert.Equal("A~ ", field.Value);
         }

@@ -21,8 +21,8 @@ namespace ZenvoVo.Reliance.Configuration.Configurables
 
         public bool ReadGetResponse(IPacket resp)
         {
-            var native = ParserFactory.Instance.Create<PacketedBool>().Parse(resp);
-            return native.Value ?? DefaultValue;
+            var result = ParserFactory.Instance.Create<PacketedBool>().Parse(resp);
+            return result.Value ?? DefaultValue;
         }
     }
 }
