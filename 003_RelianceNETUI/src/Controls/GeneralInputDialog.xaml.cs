@@ -132,14 +132,14 @@ namespace Reliance.NET.UI.Controls
 
         private void UpdateValidationRule(ValidationRule rule)
         {
-            var b =
-                (BindingOperations.GetBinding(UserInput as DependencyObject, TextBox.TextProperty) as Binding);
+            var binding =
+                BindingOperations.GetBinding(UserInput, TextBox.TextProperty);
 
-            if (b != null)
+            if (binding != null)
             {
                 // Clearing before adding means only one rule is active at a time.
-                b.ValidationRules.Clear();
-                b.ValidationRules.Add(rule);
+                binding.ValidationRules.Clear();
+                binding.ValidationRules.Add(rule);
             }
 
             // Writing the text back and updating the source forces the new rule to validate the
@@ -160,7 +160,7 @@ namespace Reliance.NET.UI.Controls
             }
         }
 
-        private void SN_KeyDown(object sender, KeyEventArgs e)
+        private void UserInput_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return)
             {
