@@ -9,9 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using DrawingRect = System.Drawing.Size;
-using PBaseLogo = ZenvoVo.Imaging.BasePrintLogo;
-using PText = Reliance.NET.UI.Properties.Resources;
+using DrawingSize = System.Drawing.Size;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using ZenvoVo.Core;
@@ -121,7 +119,7 @@ namespace Reliance.NET.UI.Controls
 
             _tag = "Logo";
 
-            Logo = PBaseLogo.NewFromBase64String(base64Encoding);
+            Logo = BasePrintLogo.NewFromBase64String(base64Encoding);
 
             Index = index;
             Level = DefaultGrayLevel;
@@ -133,7 +131,7 @@ namespace Reliance.NET.UI.Controls
             _dialoger = new CustomDialogHelper(main);
         }
 
-        public LogoEditorControl(PBaseLogo logo, int index)
+        public LogoEditorControl(BasePrintLogo logo, int index)
         {
             InitializeComponent();
 
@@ -383,8 +381,8 @@ namespace Reliance.NET.UI.Controls
                     // 640x192.
                     if (logo.Dimensions.WidthDots > MaxRelianceLogoWidth)
                     {
-                        var rsf = MaxRelianceLogoWidth / (double)logo.Dimensions.WidthDots;
-                        logo.Resize(new DrawingRect(MaxRelianceLogoWidth, (int)(logo.Dimensions.Height * rsf)));
+                        var scaleFactor = MaxRelianceLogoWidth / (double)logo.Dimensions.WidthDots;
+                        logo.Resize(new DrawingSize(MaxRelianceLogoWidth, (int)(logo.Dimensions.Height * scaleFactor)));
                     }
 
                     logo.ApplyDithering(ditherAlgo, ditherLevel);
@@ -420,13 +418,13 @@ namespace Reliance.NET.UI.Controls
             Logo = new BasePrintLogo(BinaryFile.From(newLogoBytes));
 
             // Height is split into a high byte and a low byte. For example, a height of 300 gives
-            // place 1 and make 44, written as 0x01 0x2C.
-            var place = Logo.Dimensions.Height / 256;
-            var make = Logo.Dimensions.Height - 256 * place;
+            // heightHigh 1 and heightLow 44, written as 0x01 0x2C.
+            var heightHigh = Logo.Dimensions.Height / 256;
+            var heightLow = Logo.Dimensions.Height - 256 * heightHigh;
 
             // The slot number is one-based, so index 0 appears as 0x01.
-            HexCommand = $" 0x1B 0xFA 0x{Index + 1:X2} 0x00 0x00 0x{place:X2} 0x{make:X2}";
-            ASCIICommand = $" ESC {{}} {Index + 1} 0 0 {place} {make}";
+            HexCommand = $" 0x1B 0xFA 0x{Index + 1:X2} 0x00 0x00 0x{heightHigh:X2} 0x{heightLow:X2}";
+            ASCIICommand = $" ESC {{}} {Index + 1} 0 0 {heightHigh} {heightLow}";
 
             ImageLoadedFunc?.Invoke(Logo);
 
