@@ -48,17 +48,17 @@ namespace Reliance.NET.UI.Controls
         {
             var tab = new CrumbTabItem();
             tab.Header = title;
-            string stlye = null;
+            string style = null;
             // The first page always gets the left style, even when isLast is true; every later
             // page gets the middle style unless the caller passes isLast.
             if (tabs.Count == 0)
-                stlye = "LeftTabItem";
+                style = "LeftTabItem";
             else if (isLast)
-                stlye = "RightTabItem";
+                style = "RightTabItem";
             else
-                stlye = "BreadCrumbTabItem";
+                style = "BreadCrumbTabItem";
             // The style name must resolve as a resource, or FindResource throws.
-            tab.Style = (Style)FindResource(stlye);
+            tab.Style = (Style)FindResource(style);
             tabContainer.Items.Add(tab);
             tabs[title] = tab;
         }
