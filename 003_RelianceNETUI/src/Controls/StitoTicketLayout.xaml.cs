@@ -241,8 +241,8 @@ namespace Reliance.NET.UI.Controls
                     }
                 };
 
-                StitoFieldConfiguration r = await printer.GetConfigurableAsync(field);
-                fields.Add(r);
+                StitoFieldConfiguration fieldConfig = await printer.GetConfigurableAsync(field);
+                fields.Add(fieldConfig);
             }
 
             // The values are gathered on a separate instance first, then copied across on the
