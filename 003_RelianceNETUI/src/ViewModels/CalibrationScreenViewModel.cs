@@ -29,9 +29,9 @@ namespace Reliance.NET.UI.ViewModels
             PTISerialNumValidator validator = new PTISerialNumValidator();
 
             bool isValidSerial = validator.Validate(printer.SerialNumber, CultureInfo.CurrentCulture).IsValid;
-            bool serialNumberIsCurrent = !printer.SerialNumber.Equals(DefaultSerial);
+            bool serialNumberIsAssigned = !printer.SerialNumber.Equals(DefaultSerial);
 
-            return isValidSerial && serialNumberIsCurrent;
+            return isValidSerial && serialNumberIsAssigned;
         }
 
         /// <summary>
