@@ -186,18 +186,18 @@ namespace Reliance.NET.UI.Controls
         /// </summary>
         private void TextBoxMouseEvent(object sender, MouseEventArgs e)
         {
-            FocusTxtField(sender as TextBox);
+            SelectAllText(sender as TextBox);
         }
         private void TextBoxKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
-            FocusTxtField(sender as TextBox);
+            SelectAllText(sender as TextBox);
         }
         private void TextBoxMouseEnter(object sender, RoutedEventArgs e)
         {
-            FocusTxtField(sender as TextBox);
+            SelectAllText(sender as TextBox);
         }
 
-        private static void FocusTxtField(System.Windows.Controls.Primitives.TextBoxBase box)
+        private static void SelectAllText(System.Windows.Controls.Primitives.TextBoxBase box)
         {
             box.SelectAll();
         }
