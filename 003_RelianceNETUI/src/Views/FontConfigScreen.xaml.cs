@@ -394,7 +394,7 @@ namespace Reliance.NET.UI.Views
 
             var telemetry = new PerformanceTracker("FontConfig", 
                 string.IsNullOrEmpty(printer.SerialNumber) ? string.Empty : printer.SerialNumber);
-            telemetry.AddProperty("font_module_rev", ((object)versionRev).ToString());
+            telemetry.AddProperty("font_module_rev", versionRev.ToString());
             telemetry.AddProperty("font_module_id", versionId.ToString());
 
             var codepages = printer.GetInstalledCodepages();
