@@ -673,7 +673,7 @@ namespace Reliance.NET.UI.Views
             PreviewText = string.IsNullOrEmpty(ProofImageUri) ? string.Empty : Properties.Resources.STR_PREVIEW;
         }
 
-        private void IsInstaledCheckBox_Click(object sender, RoutedEventArgs e)
+        private void IsInstalledCheckBox_Click(object sender, RoutedEventArgs e)
         {
             if (!(sender is CheckBox button))
             {
