@@ -36,9 +36,9 @@ namespace Reliance.NET.UI.Views
             // AddLogo can use both.
             Initialized += (s, e) =>
             {
-                var strings = Settings.Default.LOGO_LIST;
+                var logoPaths = Settings.Default.LOGO_LIST;
                 var i = 0;
-                foreach (var item in strings)
+                foreach (var item in logoPaths)
                 {
                     AddLogo(i, item);
                     ++i;
@@ -359,8 +359,8 @@ namespace Reliance.NET.UI.Views
                 {
                     // Logos are read one after another in header order, all sharing the same
                     // progress dialog.
-                    var obj = await printer.ReadLogoAsync(header, progress);
-                    logos.Add(obj);
+                    var logo = await printer.ReadLogoAsync(header, progress);
+                    logos.Add(logo);
                 }
 
                 // Replaces the on-screen list only after every logo has been read, so a read
@@ -429,10 +429,10 @@ namespace Reliance.NET.UI.Views
                 result = await PrintManager.Printer.StoreLogosAsync(validLogos, progress.Monitor);
             }
             timer.Stop();
-            var performanceTracker2 = new PerformanceTracker("LogoUpdate", printer.SerialNumber);
-            performanceTracker2.AddMetric("LogoUpdateCount", validLogos.Count);
-            performanceTracker2.AddProperty("LogoUpdateResult", result.GetEnumName());
-            performanceTracker2.AddMetric("LogoUpdateTime", timer.ElapsedMilliseconds);
+            var updateTracker = new PerformanceTracker("LogoUpdate", printer.SerialNumber);
+            updateTracker.AddMetric("LogoUpdateCount", validLogos.Count);
+            updateTracker.AddProperty("LogoUpdateResult", result.GetEnumName());
+            updateTracker.AddMetric("LogoUpdateTime", timer.ElapsedMilliseconds);
            
             Log.Info("Logo write result: {0}", result.GetEnumName());
             Log.Info("Logo update took: {0} seconds", timer.Elapsed.TotalSeconds);
