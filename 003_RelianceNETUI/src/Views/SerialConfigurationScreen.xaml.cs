@@ -29,10 +29,10 @@ namespace Reliance.NET.UI.Views
         /// Index into the baud rate combo items, applied after every combo is reset to its first
         /// item.
         /// </summary>
-        private readonly int magicbaudindex = 3;
+        private readonly int _mDefaultBaudIndex = 3;
         private ObservableCollection<byte> _mXonXoffCodes;
         private int _mXonIndex;
-        private int _mxOffIndex;
+        private int _mXoffIndex;
 
         public SerialConfigurationScreen() : base()
         {
@@ -95,10 +95,10 @@ namespace Reliance.NET.UI.Views
 
         public int XoffIndex
         {
-            get => _mxOffIndex;
+            get => _mXoffIndex;
             set
             {
-                _mxOffIndex = value;
+                _mXoffIndex = value;
                 NotifyPropertyChanged("XoffIndex");
             }
         }
@@ -134,15 +134,15 @@ namespace Reliance.NET.UI.Views
                 XonXoffConfiguration xonxoff = printer.GetConfigurable<XonXoffConfiguration>(new XonXoffConfigurable());
                 // IndexOf returns -1 when the printer reports a code that is not in the list, so
                 // the range check keeps the current selection instead of storing -1.
-                int _xonIndex = this.XonXoffCodes.IndexOf(xonxoff.Xon);
-                if (_xonIndex >= 0 && _xonIndex < this.XonXoffCodes.Count)
+                int codeIndex = this.XonXoffCodes.IndexOf(xonxoff.Xon);
+                if (codeIndex >= 0 && codeIndex < this.XonXoffCodes.Count)
                 {
-                    this.XonIndex = _xonIndex;
+                    this.XonIndex = codeIndex;
                 }
-                _xonIndex = this.XonXoffCodes.IndexOf(xonxoff.Xoff);
-                if (_xonIndex >= 0 && _xonIndex < this.XonXoffCodes.Count)
+                codeIndex = this.XonXoffCodes.IndexOf(xonxoff.Xoff);
+                if (codeIndex >= 0 && codeIndex < this.XonXoffCodes.Count)
                 {
-                    this.XoffIndex = _xonIndex;
+                    this.XoffIndex = codeIndex;
                 }
             }
             // Success is wrapped in a task only to fit the async signature; all the work above
@@ -160,7 +160,7 @@ namespace Reliance.NET.UI.Views
             {
                 combo.SelectedIndex = 0;
             }
-            cmbBaudRates.SelectedIndex = magicbaudindex;
+            cmbBaudRates.SelectedIndex = _mDefaultBaudIndex;
             this.XonIndex = DefaultXonIndex;
             this.XoffIndex = DefaultXoffIndex;
             return await ApplyVisibleSettings(printer);
@@ -241,7 +241,7 @@ namespace Reliance.NET.UI.Views
                     xonxoff = new XonXoffConfiguration()
                     {
                         Xon = XonXoffCodes[_mXonIndex],
-                        Xoff = XonXoffCodes[_mxOffIndex]
+                        Xoff = XonXoffCodes[_mXoffIndex]
                     };
                     // Identical start and stop codes are not sent; both indexes and the sent pair
                     // go back to the defaults, and a warning is logged.
