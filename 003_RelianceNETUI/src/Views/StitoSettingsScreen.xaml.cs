@@ -280,15 +280,15 @@ namespace Reliance.NET.UI.Views
 		results.Add(new Tuple<string, bool>("Disable 3", await printer.SetConfigurableAsync(disableKeywords[2]) == ZenvoVo.Core.ReturnCode.Success));
 		
 		// Apply ticket layouts
-		var errors1 = await StitoTicketLayouts[0].Save(printer);
-		var errors2 = await StitoTicketLayouts[1].Save(printer);
-		var errors3 = await StitoTicketLayouts[2].Save(printer);
+		var template1Results = await StitoTicketLayouts[0].Save(printer);
+		var template2Results = await StitoTicketLayouts[1].Save(printer);
+		var template3Results = await StitoTicketLayouts[2].Save(printer);
 		
-		var allErrors = new List<Tuple<string, bool>>();
-		allErrors.AddRange(errors1);
-		allErrors.AddRange(errors2);
-		allErrors.AddRange(errors3);
-		results.AddRange(allErrors);
+		var templateResults = new List<Tuple<string, bool>>();
+		templateResults.AddRange(template1Results);
+		templateResults.AddRange(template2Results);
+		templateResults.AddRange(template3Results);
+		results.AddRange(templateResults);
 		
 		if (results.Any(r => !r.Item2))
 		{
