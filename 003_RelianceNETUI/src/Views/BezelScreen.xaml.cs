@@ -63,10 +63,10 @@ namespace Reliance.NET.UI.Views
             // Works on PrintManager.Printer; the printer argument is not used.
             if (PrintManager.Printer == null) return AbstractActionResult.Failure;
 
-            var cs = BezelConfiguration.GetDefaults();
+            var defaults = BezelConfiguration.GetDefaults();
             // The list shows the defaults even if writing them to the printer then fails.
-            BezelConfigs = new ObservableCollection<BezelListItem>(BezelListItem.FromList(cs));
-            var ret = await ApplyBezelConfigs(cs);
+            BezelConfigs = new ObservableCollection<BezelListItem>(BezelListItem.FromList(defaults));
+            var ret = await ApplyBezelConfigs(defaults);
             if (ret == ReturnCode.OK)
             {
                 ShowMessage(Properties.Resources.STR_SUCCESS, Properties.Resources.SUCCESS_RESTORE_DEFAULTS);
