@@ -93,8 +93,7 @@ namespace Reliance.NET.UI.Views {
         /// </summary>
         public static IList<BezelListItem> FromList(IEnumerable<BezelConfiguration> bezels) {
             return bezels.Select(config => {
-                var item = new BezelListItem(config);
-                return item;
+                return new BezelListItem(config);
             }).ToList();
         }
 
