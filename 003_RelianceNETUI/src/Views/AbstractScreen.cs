@@ -152,7 +152,7 @@ namespace Reliance.NET.UI.Views
         }
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public event EventHandler OnRequestConnectionTask;
-        public event EventHandler<TickerEventArgs> OnRequestShowTicketMessage;
+        public event EventHandler<TickerEventArgs> OnRequestShowTickerMessage;
         protected void RaiseOnRequestConnectionTask(object sender)
         {
             var handler = OnRequestConnectionTask;
@@ -160,9 +160,9 @@ namespace Reliance.NET.UI.Views
             handler?.Invoke(sender ?? this, EventArgs.Empty);
         }
 
-        protected void RaiseOnRequestShowTicketMessage(object sender, TickerEventArgs args)
+        protected void RaiseOnRequestShowTickerMessage(object sender, TickerEventArgs args)
         {
-            var handler = OnRequestShowTicketMessage;
+            var handler = OnRequestShowTickerMessage;
             handler?.Invoke(sender ?? this, args);
         }
 

@@ -73,7 +73,7 @@ namespace Reliance.NET.UI.Views
 
             foreach (AbstractScreen screen in Screens)
             {
-                screen.OnRequestShowTicketMessage += this.OnRequestShowTickerMessage;
+                screen.OnRequestShowTickerMessage += this.OnRequestShowTickerMessage;
                 screen.OnRequestConnectionTask += this.OnRequestConnectionTaskHandler;
                 screen.PrintManager = this.PrinterManager;
             }
