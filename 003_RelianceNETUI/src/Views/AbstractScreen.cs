@@ -155,15 +155,13 @@ namespace Reliance.NET.UI.Views
         public event EventHandler<TickerEventArgs> OnRequestShowTickerMessage;
         protected void RaiseOnRequestConnectionTask(object sender)
         {
-            var handler = OnRequestConnectionTask;
             // A null sender is replaced with this screen.
-            handler?.Invoke(sender ?? this, EventArgs.Empty);
+            OnRequestConnectionTask?.Invoke(sender ?? this, EventArgs.Empty);
         }
 
         protected void RaiseOnRequestShowTickerMessage(object sender, TickerEventArgs args)
         {
-            var handler = OnRequestShowTickerMessage;
-            handler?.Invoke(sender ?? this, args);
+            OnRequestShowTickerMessage?.Invoke(sender ?? this, args);
         }
 
         protected void NotifyPropertyChanged(string propertyName)
