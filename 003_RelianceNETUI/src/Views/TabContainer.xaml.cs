@@ -87,11 +87,11 @@ namespace Reliance.NET.UI.Views
         /// </summary>
         public Revlev FilterUsableScreens(Revlev target)
         {
-            List<AbstractScreen> usableScreen = Screens.Where(x => x.SupportedModes.HasFlag(AppMode) && x.IsScreenSupportedByTarget(target)).ToList();
+            List<AbstractScreen> usableScreens = Screens.Where(x => x.SupportedModes.HasFlag(AppMode) && x.IsScreenSupportedByTarget(target)).ToList();
             Revlev earliest = ZenvoVo.Reliance.Revlev.From("1.0.0");
 
             // When no screen or every screen is usable, the selected screen is never blocked.
-            if (!usableScreen.Contains(SelectedScreen) && usableScreen.Count != Screens.Count && usableScreen.Count > 0)
+            if (!usableScreens.Contains(SelectedScreen) && usableScreens.Count != Screens.Count && usableScreens.Count > 0)
             {
                 earliest = SelectedScreen.MinimumVersion;
                 OnRequestShowTickerMessage?.Invoke(this, new TickerEventArgs()
@@ -131,11 +131,11 @@ namespace Reliance.NET.UI.Views
         {
             // SelectionChanged bubbles, so requiring the TabControl as source ignores selections
             // from controls inside a tab.
-            if (!(e.Source is TabControl tc) || e.AddedItems.Count <= 0) { return; }
+            if (!(e.Source is TabControl) || e.AddedItems.Count <= 0) { return; }
             if (!(e.AddedItems[0] is AbstractScreen tabSelected)) { return; }
 
-            Revlev firmWare = PrinterManager.Printer?.GetFirmwareRevision();
-            Revlev unlockedAt = FilterUsableScreens(firmWare);
+            Revlev firmwareRevision = PrinterManager.Printer?.GetFirmwareRevision();
+            Revlev unlockedAt = FilterUsableScreens(firmwareRevision);
 
             // A result above 1.0 means the chosen screen needs newer firmware. Confirming the
             // dialog puts the previous tab back.
