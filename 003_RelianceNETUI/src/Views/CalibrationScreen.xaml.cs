@@ -136,12 +136,11 @@ namespace Reliance.NET.UI.Views
 
             // StartCalibration runs off the UI thread so the window keeps responding. Its result
             // is held until after the ping wait and the technician's confirmation.
-            ReturnCode result2 = await Task.Factory.StartNew(() =>
+            ReturnCode result = await Task.Factory.StartNew(() =>
             {
                 return p.StartCalibration();
             });
 
-            ReturnCode result = result2;
             var progress = new SafeProgressDialog
             {
                 Title = Properties.Resources.STR_CALIBRATING,
@@ -177,7 +176,6 @@ namespace Reliance.NET.UI.Views
             });
             await tcs.Task;
 
-            result = result2;
             switch (result)
             {
                 case ReturnCode.SUCCESS:
@@ -599,8 +597,7 @@ namespace Reliance.NET.UI.Views
         /// </summary>
         private async Task ExecuteFlashUpdate(BinaryFile file, string originalPath)
         {
-            var shell = Application.Current.MainWindow;
-            if (!(shell is MetroWindow window))
+            if (!(Application.Current.MainWindow is MetroWindow window))
             {
                 return;
             }
@@ -622,7 +619,6 @@ namespace Reliance.NET.UI.Views
             };
             await Dispatcher.InvokeAsync(async () => await MahApps.Metro.SimpleChildWindow.ChildWindowManager.ShowChildWindowAsync(Window.GetWindow(this), progress, MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow));
             ReturnCode ret = await _controller.DoFlashUpdate(p, file, progress, originalPath);
-            ReturnCode result = ret;
             switch (ret)
             {
                 case ReturnCode.FILE_NOT_FOUND:
@@ -650,7 +646,7 @@ namespace Reliance.NET.UI.Views
             }
 
             progress.Close();
-            if (result == ReturnCode.SUCCESS)
+            if (ret == ReturnCode.SUCCESS)
             {
                 await Transition();
             }
