@@ -530,7 +530,7 @@ namespace Reliance.NET.UI.Views
             // The serial is applied in this callback when the technician presses Save, not when
             // ProgramSerial returns. Closing the dialog, or a failed write, leaves the step at
             // Serialize.
-            async void EarlyInitArchProcessInput(string s)
+            async void SaveSerialNumberInput(string s)
             {
                 if (await p.SetSerialNumberAsync(s) == ReturnCode.SUCCESS)
                 {
@@ -560,7 +560,7 @@ namespace Reliance.NET.UI.Views
                         CloseByEscape = true,
                         IsModal = true,
                         InputBoxString = this.PrintManager.Printer.SerialNumber, // Prefill the box with the most recent SN
-                        HandleActionClick = EarlyInitArchProcessInput,
+                        HandleActionClick = SaveSerialNumberInput,
                         Rule = new PTISerialNumValidator()
                     },
                     MahApps.Metro.SimpleChildWindow.ChildWindowManager.OverlayFillBehavior.FullWindow);
