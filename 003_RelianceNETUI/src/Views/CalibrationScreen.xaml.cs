@@ -233,7 +233,7 @@ namespace Reliance.NET.UI.Views
                     .OverlayFillBehavior.FullWindow));
             // Starts from a code that is not SUCCESS, so an exception from StoreLogos leads to the
             // failure message.
-            ReturnCode ret = unchecked((ReturnCode)(-1));
+            ReturnCode ret = (ReturnCode)(-1);
             try
             {
                 ret = await _controller.StoreLogos(p, progress, 1);
@@ -469,7 +469,7 @@ namespace Reliance.NET.UI.Views
         /// </summary>
         private async Task<bool> BypassSerialize()
         {
-            if (!(Application.Current.MainWindow is MetroWindow w))
+            if (!(Application.Current.MainWindow is MetroWindow))
             {
                 return false;
             }
@@ -488,7 +488,7 @@ namespace Reliance.NET.UI.Views
 
         private async Task InitExternalMemory()
         {
-            if (!(Application.Current.MainWindow is MetroWindow w))
+            if (!(Application.Current.MainWindow is MetroWindow))
             {
                 return;
             }
