@@ -227,7 +227,7 @@ namespace Reliance.NET.UI.Views
             StartMessageAnimation(true, "Printing Current Calibration");
         }
 
-        private void BootBootloder_Click(object sender, RoutedEventArgs e)
+        private void BootBootloader_Click(object sender, RoutedEventArgs e)
         {
             if (PrintManager.Printer is null)
             {
