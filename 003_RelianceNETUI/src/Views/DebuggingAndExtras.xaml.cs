@@ -469,16 +469,16 @@ namespace Reliance.NET.UI.Views
             try
             {
                 // Serial Number
-                SimpleDebugResult<string> sn = ValidateSerialNumber();
+                SimpleDebugResult<string> check = ValidateSerialNumber();
                 // The serial number is read synchronously from the cached printer value, while the
                 // PCB revision needs a device round trip.
-                SerialNumber = sn.Content;
-                SetIconState(statusSerialNumber, sn.Status);
+                SerialNumber = check.Content;
+                SetIconState(statusSerialNumber, check.Status);
 
                 // PCB Revision
-                sn = await ValidatePCBRev();
-                PCBRevision = sn.Content;
-                SetIconState(statusPCBRev, sn.Status);
+                check = await ValidatePCBRev();
+                PCBRevision = check.Content;
+                SetIconState(statusPCBRev, check.Status);
             }
             catch (Exception ex)
             {
@@ -489,7 +489,7 @@ namespace Reliance.NET.UI.Views
         #region Validation functions
 
         /// <summary>
-        /// This is a value type, so a copy is returned. Reassigning sn in ValidateCurrentConfig
+        /// This is a value type, so a copy is returned. Reassigning check in ValidateCurrentConfig
         /// replaces the whole result.
         /// </summary>
         private struct SimpleDebugResult<T>
