@@ -153,10 +153,10 @@ namespace Reliance.NET.UI.Views
 
       this.TelemetryHandler(result, timer.ElapsedMilliseconds, fileRevision, currentRevlev);
 
-      // The banner result is only logged as a warning; the screen still re-enables events and
+      // The ping result is only logged as a warning; the screen still re-enables events and
       // closes the progress even if the printer is still busy.
-      var bannerResult = await this.IncrementalBackoff();
-      if (bannerResult != ReturnCode.SUCCESS)
+      var pingResult = await this.IncrementalBackoff();
+      if (pingResult != ReturnCode.SUCCESS)
       {
         Log.Warn("Target is still busy after flash update!");
       }
