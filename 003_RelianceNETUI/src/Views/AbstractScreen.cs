@@ -152,18 +152,16 @@ namespace Reliance.NET.UI.Views
         }
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         public event EventHandler OnRequestConnectionTask;
-        public event EventHandler<TickerEventArgs> OnRequestShowTicketMessage;
+        public event EventHandler<TickerEventArgs> OnRequestShowTickerMessage;
         protected void RaiseOnRequestConnectionTask(object sender)
         {
-            var handler = OnRequestConnectionTask;
             // A null sender is replaced with this screen.
-            handler?.Invoke(sender ?? this, EventArgs.Empty);
+            OnRequestConnectionTask?.Invoke(sender ?? this, EventArgs.Empty);
         }
 
-        protected void RaiseOnRequestShowTicketMessage(object sender, TickerEventArgs args)
+        protected void RaiseOnRequestShowTickerMessage(object sender, TickerEventArgs args)
         {
-            var handler = OnRequestShowTicketMessage;
-            handler?.Invoke(sender ?? this, args);
+            OnRequestShowTickerMessage?.Invoke(sender ?? this, args);
         }
 
         protected void NotifyPropertyChanged(string propertyName)
