@@ -141,8 +141,7 @@ namespace Reliance.NET.UI
                 false, 
                 buttonSettings);
 
-            var waiting = controller;
-            waiting.SetIndeterminate();
+            controller.SetIndeterminate();
             string title;
             string content;
             try
@@ -166,15 +165,15 @@ namespace Reliance.NET.UI
                 Log.Error(content);
             }
 
-            waiting.SetTitle(title);
-            waiting.SetProgress(1.0d);
-            waiting.SetMessage(content);
-            waiting.SetCancelable(true);
+            controller.SetTitle(title);
+            controller.SetProgress(1.0d);
+            controller.SetMessage(content);
+            controller.SetCancelable(true);
             // Once the dialog is cancelable, the negative button, labelled OK, is the way out.
             // Closing it triggers a reconnect.
-            waiting.Canceled += async (s, e1) =>
+            controller.Canceled += async (s, e1) =>
             {
-                await waiting.CloseAsync();
+                await controller.CloseAsync();
                 Reconnect();
             };
         }
@@ -237,8 +236,7 @@ namespace Reliance.NET.UI
                 false, 
                 buttonSettings);
 
-            var waiting = controller;
-            waiting.SetIndeterminate();
+            controller.SetIndeterminate();
             string title;
             string content;
             try
@@ -285,13 +283,13 @@ namespace Reliance.NET.UI
                 content = string.Format(Properties.Resources.FMT_LOAD_CONFIG_ERR, ex.Message);
             }
 
-            waiting.SetTitle(title);
-            waiting.SetProgress(1.0d);
-            waiting.SetMessage(content);
-            waiting.SetCancelable(true);
-            waiting.Canceled += async (s, e1) =>
+            controller.SetTitle(title);
+            controller.SetProgress(1.0d);
+            controller.SetMessage(content);
+            controller.SetCancelable(true);
+            controller.Canceled += async (s, e1) =>
             {
-                await waiting.CloseAsync();
+                await controller.CloseAsync();
                 // After the dialog closes, another reconnect follows a 1.5 s pause. This is in
                 // addition to any reconnect issued by the result cases above.
                 await Task.Delay(TimeSpan.FromSeconds(1.5));
