@@ -722,8 +722,8 @@ namespace Reliance.NET.UI
             }
 
             RegisterUSBBroadcastHandle(source);
-            SpyVID = 0x0425;
-            SpyPID = 0x8147;
+            SpyVID = ReliancePrinter.VendorId;
+            SpyPID = ReliancePrinter.ProductId;
             // Until this handler is assigned, RaiseUSBEvent drops events through its null check.
             OnUSBEvent = (s, arg) =>
             {
