@@ -1098,8 +1098,7 @@ namespace Reliance.NET.UI
 
         private void RaiseUSBEvent(UsbNotifyEventArgs args)
         {
-            var ev = OnUSBEvent;
-            ev?.Invoke(this, args);
+            OnUSBEvent?.Invoke(this, args);
         }
 
         internal void RegisterUSBBroadcastHandle(HwndSource source)
@@ -1121,7 +1120,7 @@ namespace Reliance.NET.UI
                     Log.Info("WndProc::Device Change>{0}", strData);
 
                     // Now, try to parse out our Vendor ID and Product ID
-                    var tmp = ExtractPIDVID(strData);
+                    var usbArgs = ExtractPIDVID(strData);
 
                     // Check if we're listening for or not
                     var wParamInt = (int)wParam;
@@ -1131,19 +1130,19 @@ namespace Reliance.NET.UI
                     {
                         case 0x8000: //DBT_DEVICEARRIVAL:
                             Log.Info("WndProc::Arrival>Attached");
-                            tmp.State = USBState.Atached;
+                            usbArgs.State = USBState.Atached;
                             break;
 
                         case 0x8004: //DBT_DEVICEREMOVECOMPLETE:
                             Log.Info("WndProc::Detached");
-                            tmp.State = USBState.Removed;
+                            usbArgs.State = USBState.Removed;
                             break;
                     }
 
                     // Check if this is our device . . . if so raise USB event
-                    if (tmp.PID == SpyPID && tmp.VID == SpyVID)
+                    if (usbArgs.PID == SpyPID && usbArgs.VID == SpyVID)
                     {
-                        RaiseUSBEvent(tmp);
+                        RaiseUSBEvent(usbArgs);
                     }
                 }
             }
