@@ -466,8 +466,8 @@ namespace Reliance.NET.UI
                     App.SetLastFirmware(Printer.Revlev.ToString());
 
                     // Some useful device metrics
-                    var sn = await Printer.GetUniqueIdAsync();
-                    Log.Info("Device reconnected: {0}", sn);
+                    var uniqueId = await Printer.GetUniqueIdAsync();
+                    Log.Info("Device reconnected: {0}", uniqueId);
                 }
             }
 
@@ -490,27 +490,27 @@ namespace Reliance.NET.UI
                 Settings.Default.SeenSerialNumbers ??= new System.Collections.Specialized.StringCollection();
             }
 
-            var uid = printer.BootId;
-            if (string.IsNullOrEmpty(uid))
+            var bootId = printer.BootId;
+            if (string.IsNullOrEmpty(bootId))
             {
                 Log.Error("Failed to query device");
                 return;
             }
 
-            var sn = printer.GetUniqueId();
-            if (Settings.Default.SeenSerialNumbers.Contains(sn)) return;
+            var uniqueId = printer.GetUniqueId();
+            if (Settings.Default.SeenSerialNumbers.Contains(uniqueId)) return;
 
             // A device already in bootloader mode is recorded. It is rebooted only when this
             // instance started the switch.
-            if (uid.Equals("Bootloader"))
+            if (bootId.Equals("Bootloader"))
             {
                 lock (mSync)
                 {
-                    Settings.Default.SeenSerialNumbers.Add(sn);
+                    Settings.Default.SeenSerialNumbers.Add(uniqueId);
                     Settings.Default.Save();
                     if (_isCheckingBootloader)
                     {
-                        Log.Info("{0} bootloader check has been completed", sn);
+                        Log.Info("{0} bootloader check has been completed", uniqueId);
                         _isCheckingBootloader = false;
                         printer.Reboot();
                     }
@@ -522,7 +522,7 @@ namespace Reliance.NET.UI
             // An application-mode device is sent to the bootloader. If it stops answering, the
             // flag makes the next call for the same device, arriving in bootloader mode, record it
             // and reboot it. If it still answers, it is recorded and rebooted right away.
-            if (uid.Equals("Application"))
+            if (bootId.Equals("Application"))
             {
                 printer.EnterBootloader();
                 if (printer.Ping() != ReturnCode.SUCCESS)
@@ -538,18 +538,18 @@ namespace Reliance.NET.UI
                 {
                     lock (mSync)
                     {
-                        Settings.Default.SeenSerialNumbers.Add(sn);
+                        Settings.Default.SeenSerialNumbers.Add(uniqueId);
                         Settings.Default.Save();
                         _isCheckingBootloader = false;
 
-                        Log.Info("{0} bootloader check has been completed", sn);
+                        Log.Info("{0} bootloader check has been completed", uniqueId);
                         printer.Reboot();
                     }
                 }
             }
             else
             {
-                Log.Error("Unknown Boot ID: {0}", uid);
+                Log.Error("Unknown Boot ID: {0}", bootId);
             }
         }
 
