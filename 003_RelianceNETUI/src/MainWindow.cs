@@ -565,7 +565,7 @@ namespace Reliance.NET.UI
                 return;
             }
 
-            var revlev = printer.Revlev != null ? printer.Revlev : null;
+            var revlev = printer.Revlev;
             if (revlev != null) await _mUpdateService.CheckForFirmwareUpdate(revlev);
         }
 
