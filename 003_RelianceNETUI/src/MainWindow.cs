@@ -1070,7 +1070,7 @@ namespace Reliance.NET.UI
  * If it ain't broke, don't fix it!
  * Display connect/disconnect button based on connection state
  */
-        private void MenuOnGhostModelClicked(object sender, bool enabled)
+        private void MenuOnGhostModeClicked(object sender, bool enabled)
         {
             // This only flips the displayed state; no device is queried.
             ConnectionState = (enabled ? ConnectionStates.Connected : ConnectionStates.Disconnected);
@@ -1218,7 +1218,7 @@ namespace Reliance.NET.UI
             Menu.OnLoadConfig_Clicked += Menu_OnLoadConfig_Clicked;
             Menu.OnUpdateCheck_Clicked += Menu_OnUpdateCheck_Clicked;
             Menu.OnDriverCheck_Clicked += Menu_OnDriverCheck_Clicked;
-            Menu.OnGhostMode_Clicked += MenuOnGhostModelClicked;
+            Menu.OnGhostMode_Clicked += MenuOnGhostModeClicked;
         }
 
         private void RegisterTabView()
