@@ -44,7 +44,7 @@ namespace Reliance.NET.UI
                 {
                     wc.DownloadProgressChanged += (s, e) =>
                     {
-						progressMonitor.ReportProgress((double)e.ProgressPercentage);
+						progressMonitor.ReportProgress(e.ProgressPercentage);
                     };
                     wc.DownloadFileCompleted += (sender, args) =>
                     {
