@@ -90,7 +90,7 @@ namespace Reliance.NET.UI
             }
         }
 
-        public static async Task<DriverVersionInfo> CheckDriveVersionsAsync()
+        public static async Task<DriverVersionInfo> CheckDriverVersionsAsync()
         {
             return await Task.Factory.StartNew(() =>
             {

@@ -46,7 +46,7 @@ namespace Reliance.NET.UI.Controls
         /// </summary>
         private async void DriverInfoControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var info = await WindowsServiceEx.CheckDriveVersionsAsync();
+            var info = await WindowsServiceEx.CheckDriverVersionsAsync();
             PrintDriverVersion = string.IsNullOrEmpty(info.PrintDriverVersion) ? NotInstalled : info.PrintDriverVersion;
             CdcDriverVersion = string.IsNullOrEmpty(info.CDCDriverVersion) ? NotInstalled : info.CDCDriverVersion;
         }
