@@ -116,8 +116,8 @@ namespace Reliance.NET.UI
                         break;
                     }
 
-                    // Credit card driver
-                    var ccDriverVersion = string.Empty;
+                    // CDC driver
+                    var cdcDriverVersion = string.Empty;
                     var pnpQuery = new SelectQuery("Win32_PnPSignedDriver");
                     pnpQuery.SelectedProperties = new StringCollection { "DriverVersion", "Description" };
                     pnpQuery.Condition = "DeviceClass = 'PORTS'";
@@ -131,12 +131,12 @@ namespace Reliance.NET.UI
                         if (desc.Value == null || !desc.Value.ToString().Contains("Pyramid Technologies")) continue;
                         var version = device.Properties["DriverVersion"];
                         if (version.Value == null) continue;
-                        ccDriverVersion = version.Value.ToString();
-                        Log.InfoFormat("CDC Driver Version: {0}", ccDriverVersion);
+                        cdcDriverVersion = version.Value.ToString();
+                        Log.InfoFormat("CDC Driver Version: {0}", cdcDriverVersion);
                         break;
                     }
 
-                    return new DriverVersionInfo(printDriverVersion, ccDriverVersion);
+                    return new DriverVersionInfo(printDriverVersion, cdcDriverVersion);
                 }
                 catch (Exception ex)
                 {
