@@ -14,11 +14,11 @@ namespace Reliance.NET.UI
 
         public TreeView Generate(T obj)
         {
-            JObject rss = JObject.Parse(JsonConvert.SerializeObject(obj));
+            JObject root = JObject.Parse(JsonConvert.SerializeObject(obj));
             var tv = new TreeView();
-            foreach (JProperty x in rss.Properties())
+            foreach (JProperty property in root.Properties())
             {
-                tv.Items.Add(MakeItem(x));
+                tv.Items.Add(MakeItem(property));
             }
             return tv;
         }
@@ -31,13 +31,13 @@ namespace Reliance.NET.UI
                 Header = headerName,
                 IsExpanded = ExpandAll
             };
-            foreach (var xx in property.Values())
+            foreach (var token in property.Values())
             {
-                if (xx.Type == JTokenType.Property)
+                if (token.Type == JTokenType.Property)
                 {
-                    tvi.Items.Add(MakeItem(xx as JProperty));
+                    tvi.Items.Add(MakeItem(token as JProperty));
                 }
-                else if (xx is JObject element)
+                else if (token is JObject element)
                 {
                     // An object in a list gets a node of its own, numbered by its position.
                     var item = new TreeViewItem { Header = $"[{tvi.Items.Count}]", IsExpanded = ExpandAll };
@@ -47,7 +47,7 @@ namespace Reliance.NET.UI
                 }
                 else
                 {
-                    headerName = PreHeaderName?.Invoke(xx.Value<string>()) ?? xx.Value<string>();
+                    headerName = PreHeaderName?.Invoke(token.Value<string>()) ?? token.Value<string>();
                     tvi.Items.Add(new TreeViewItem
                     {
                         Header = headerName,
