@@ -141,8 +141,7 @@ namespace Reliance.NET.UI
                 false, 
                 buttonSettings);
 
-            var waiting = controller;
-            waiting.SetIndeterminate();
+            controller.SetIndeterminate();
             string title;
             string content;
             try
@@ -166,15 +165,15 @@ namespace Reliance.NET.UI
                 Log.Error(content);
             }
 
-            waiting.SetTitle(title);
-            waiting.SetProgress(1.0d);
-            waiting.SetMessage(content);
-            waiting.SetCancelable(true);
+            controller.SetTitle(title);
+            controller.SetProgress(1.0d);
+            controller.SetMessage(content);
+            controller.SetCancelable(true);
             // Once the dialog is cancelable, the negative button, labelled OK, is the way out.
             // Closing it triggers a reconnect.
-            waiting.Canceled += async (s, e1) =>
+            controller.Canceled += async (s, e1) =>
             {
-                await waiting.CloseAsync();
+                await controller.CloseAsync();
                 Reconnect();
             };
         }
@@ -237,8 +236,7 @@ namespace Reliance.NET.UI
                 false, 
                 buttonSettings);
 
-            var waiting = controller;
-            waiting.SetIndeterminate();
+            controller.SetIndeterminate();
             string title;
             string content;
             try
@@ -285,13 +283,13 @@ namespace Reliance.NET.UI
                 content = string.Format(Properties.Resources.FMT_LOAD_CONFIG_ERR, ex.Message);
             }
 
-            waiting.SetTitle(title);
-            waiting.SetProgress(1.0d);
-            waiting.SetMessage(content);
-            waiting.SetCancelable(true);
-            waiting.Canceled += async (s, e1) =>
+            controller.SetTitle(title);
+            controller.SetProgress(1.0d);
+            controller.SetMessage(content);
+            controller.SetCancelable(true);
+            controller.Canceled += async (s, e1) =>
             {
-                await waiting.CloseAsync();
+                await controller.CloseAsync();
                 // After the dialog closes, another reconnect follows a 1.5 s pause. This is in
                 // addition to any reconnect issued by the result cases above.
                 await Task.Delay(TimeSpan.FromSeconds(1.5));
@@ -468,8 +466,8 @@ namespace Reliance.NET.UI
                     App.SetLastFirmware(Printer.Revlev.ToString());
 
                     // Some useful device metrics
-                    var sn = await Printer.GetUniqueIdAsync();
-                    Log.Info("Device reconnected: {0}", sn);
+                    var uniqueId = await Printer.GetUniqueIdAsync();
+                    Log.Info("Device reconnected: {0}", uniqueId);
                 }
             }
 
@@ -492,27 +490,27 @@ namespace Reliance.NET.UI
                 Settings.Default.SeenSerialNumbers ??= new System.Collections.Specialized.StringCollection();
             }
 
-            var uid = printer.BootId;
-            if (string.IsNullOrEmpty(uid))
+            var bootId = printer.BootId;
+            if (string.IsNullOrEmpty(bootId))
             {
                 Log.Error("Failed to query device");
                 return;
             }
 
-            var sn = printer.GetUniqueId();
-            if (Settings.Default.SeenSerialNumbers.Contains(sn)) return;
+            var uniqueId = printer.GetUniqueId();
+            if (Settings.Default.SeenSerialNumbers.Contains(uniqueId)) return;
 
             // A device already in bootloader mode is recorded. It is rebooted only when this
             // instance started the switch.
-            if (uid.Equals("Bootloader"))
+            if (bootId.Equals("Bootloader"))
             {
                 lock (mSync)
                 {
-                    Settings.Default.SeenSerialNumbers.Add(sn);
+                    Settings.Default.SeenSerialNumbers.Add(uniqueId);
                     Settings.Default.Save();
                     if (_isCheckingBootloader)
                     {
-                        Log.Info("{0} bootloader check has been completed", sn);
+                        Log.Info("{0} bootloader check has been completed", uniqueId);
                         _isCheckingBootloader = false;
                         printer.Reboot();
                     }
@@ -524,7 +522,7 @@ namespace Reliance.NET.UI
             // An application-mode device is sent to the bootloader. If it stops answering, the
             // flag makes the next call for the same device, arriving in bootloader mode, record it
             // and reboot it. If it still answers, it is recorded and rebooted right away.
-            if (uid.Equals("Application"))
+            if (bootId.Equals("Application"))
             {
                 printer.EnterBootloader();
                 if (printer.Ping() != ReturnCode.SUCCESS)
@@ -540,18 +538,18 @@ namespace Reliance.NET.UI
                 {
                     lock (mSync)
                     {
-                        Settings.Default.SeenSerialNumbers.Add(sn);
+                        Settings.Default.SeenSerialNumbers.Add(uniqueId);
                         Settings.Default.Save();
                         _isCheckingBootloader = false;
 
-                        Log.Info("{0} bootloader check has been completed", sn);
+                        Log.Info("{0} bootloader check has been completed", uniqueId);
                         printer.Reboot();
                     }
                 }
             }
             else
             {
-                Log.Error("Unknown Boot ID: {0}", uid);
+                Log.Error("Unknown Boot ID: {0}", bootId);
             }
         }
 
@@ -567,7 +565,7 @@ namespace Reliance.NET.UI
                 return;
             }
 
-            var revlev = printer.Revlev != null ? printer.Revlev : null;
+            var revlev = printer.Revlev;
             if (revlev != null) await _mUpdateService.CheckForFirmwareUpdate(revlev);
         }
 
@@ -724,8 +722,8 @@ namespace Reliance.NET.UI
             }
 
             RegisterUSBBroadcastHandle(source);
-            SpyVID = 0x0425;
-            SpyPID = 0x8147;
+            SpyVID = ReliancePrinter.VendorId;
+            SpyPID = ReliancePrinter.ProductId;
             // Until this handler is assigned, RaiseUSBEvent drops events through its null check.
             OnUSBEvent = (s, arg) =>
             {
@@ -1072,7 +1070,7 @@ namespace Reliance.NET.UI
  * If it ain't broke, don't fix it!
  * Display connect/disconnect button based on connection state
  */
-        private void MenuOnGhostModelClicked(object sender, bool enabled)
+        private void MenuOnGhostModeClicked(object sender, bool enabled)
         {
             // This only flips the displayed state; no device is queried.
             ConnectionState = (enabled ? ConnectionStates.Connected : ConnectionStates.Disconnected);
@@ -1100,8 +1098,7 @@ namespace Reliance.NET.UI
 
         private void RaiseUSBEvent(UsbNotifyEventArgs args)
         {
-            var ev = OnUSBEvent;
-            ev?.Invoke(this, args);
+            OnUSBEvent?.Invoke(this, args);
         }
 
         internal void RegisterUSBBroadcastHandle(HwndSource source)
@@ -1123,7 +1120,7 @@ namespace Reliance.NET.UI
                     Log.Info("WndProc::Device Change>{0}", strData);
 
                     // Now, try to parse out our Vendor ID and Product ID
-                    var tmp = ExtractPIDVID(strData);
+                    var usbArgs = ExtractPIDVID(strData);
 
                     // Check if we're listening for or not
                     var wParamInt = (int)wParam;
@@ -1133,19 +1130,19 @@ namespace Reliance.NET.UI
                     {
                         case 0x8000: //DBT_DEVICEARRIVAL:
                             Log.Info("WndProc::Arrival>Attached");
-                            tmp.State = USBState.Atached;
+                            usbArgs.State = USBState.Atached;
                             break;
 
                         case 0x8004: //DBT_DEVICEREMOVECOMPLETE:
                             Log.Info("WndProc::Detached");
-                            tmp.State = USBState.Removed;
+                            usbArgs.State = USBState.Removed;
                             break;
                     }
 
                     // Check if this is our device . . . if so raise USB event
-                    if (tmp.PID == SpyPID && tmp.VID == SpyVID)
+                    if (usbArgs.PID == SpyPID && usbArgs.VID == SpyVID)
                     {
-                        RaiseUSBEvent(tmp);
+                        RaiseUSBEvent(usbArgs);
                     }
                 }
             }
@@ -1221,7 +1218,7 @@ namespace Reliance.NET.UI
             Menu.OnLoadConfig_Clicked += Menu_OnLoadConfig_Clicked;
             Menu.OnUpdateCheck_Clicked += Menu_OnUpdateCheck_Clicked;
             Menu.OnDriverCheck_Clicked += Menu_OnDriverCheck_Clicked;
-            Menu.OnGhostMode_Clicked += MenuOnGhostModelClicked;
+            Menu.OnGhostMode_Clicked += MenuOnGhostModeClicked;
         }
 
         private void RegisterTabView()
