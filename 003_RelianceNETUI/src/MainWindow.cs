@@ -844,7 +844,7 @@ namespace Reliance.NET.UI
         private async Task<ReturnCode> OnShowTickerMessage(TickerEventArgs args)
         {
             // Always set the message
-            this.DoOnUIThread(() => { StatusMenu.TicketMessage = args.Message; });
+            this.DoOnUIThread(() => { StatusMenu.TickerMessage = args.Message; });
             // If the message is not empty, then wait to remove it.
             if (!string.IsNullOrEmpty(args.Message))
             {
@@ -852,7 +852,7 @@ namespace Reliance.NET.UI
                 // immediately with no wait.
                 await Task.Delay(args.Duration * 1000);
                 // After duration clear the message
-                this.DoOnUIThread(() => { StatusMenu.TicketMessage = string.Empty; });
+                this.DoOnUIThread(() => { StatusMenu.TickerMessage = string.Empty; });
             }
 
             return ReturnCode.SUCCESS;

@@ -11,7 +11,7 @@ namespace Reliance.NET.UI.Controls
     public partial class StatusBarControl : UserControl, INotifyPropertyChanged
     {
         private bool _isBusy;
-        private string _ticketMessage;
+        private string _tickerMessage;
 
         public StatusBarControl()
         {
@@ -97,14 +97,14 @@ namespace Reliance.NET.UI.Controls
             }
         }
 
-        public string TicketMessage
+        public string TickerMessage
         {
-            get => _ticketMessage;
+            get => _tickerMessage;
 
             set
             {
-                _ticketMessage = value;
-                NotifyPropertyChanged("TicketMessage");
+                _tickerMessage = value;
+                NotifyPropertyChanged("TickerMessage");
             }
         }
 
