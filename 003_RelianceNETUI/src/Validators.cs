@@ -251,18 +251,18 @@ namespace Reliance.NET.UI
             //Validate length is not less than Min
             if (strVal.Length < Min)
             {
-                return result = new ValidationResult(false, _errBounds);
+                return new ValidationResult(false, _errBounds);
             }
 
             //Validate length is not greater than Max
             if (strVal.Length > Max)
             {
-                return result = new ValidationResult(false, _errBounds);
+                return new ValidationResult(false, _errBounds);
             }
 
             if (strVal.Any((char c) => c >= 128))
             {
-                return result = new ValidationResult(false, "Keyword must consist only of ASCII characters");
+                return new ValidationResult(false, "Keyword must consist only of ASCII characters");
             }
 
             return result;
